@@ -1,0 +1,35 @@
+using System.Xml;
+
+namespace Selsatia.QuadClient.Plugins.Miele.Core
+{
+    public sealed class DeviceDetail
+    {
+        #region Properties
+        public DeviceInformations Informations { get; private set; }
+        public DeviceActions Actions { get; private set; }
+        #endregion
+
+        #region Constructors
+        public DeviceDetail(XmlReader xml)
+        {
+            this.Actions = new DeviceActions();
+            this.Informations = new DeviceInformations();
+            this.LoadXmlData(xml);
+        }
+        #endregion
+
+        #region Utilities
+        void LoadXmlData(XmlReader xml)
+        {
+            xml.ReadStartElement();
+            this.Informations.Load(xml);
+
+            xml.Read();
+            this.Actions.Load(xml);
+            xml.ReadEndElement();
+
+
+        }
+        #endregion
+    }
+}

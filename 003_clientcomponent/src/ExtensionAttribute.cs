@@ -1,0 +1,8 @@
+namespace System.Runtime.CompilerServices
+{
+    public class ExtensionAttribute : Attribute
+    {
+        public ExtensionAttribute()
+        { }
+    }
+}

@@ -1,0 +1,7 @@
+namespace de.welvavia.config_framework
+{
+    public interface ILocalizablePlugin : IPlugin
+    {
+        string[,] L10NKeys { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace prileto_quad_email
+{
+    internal enum ServerProtocolType
+    {
+        POP3,
+        IMAP
+    }
+}

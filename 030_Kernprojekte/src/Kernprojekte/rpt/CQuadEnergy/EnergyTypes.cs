@@ -1,0 +1,18 @@
+namespace prileto_quad_energy
+{
+    internal enum EnergyType
+    {
+        unknown,
+        Gas,
+        Water,
+        Power
+    };
+
+    internal enum SliderState
+    {
+        green,
+        yellow,
+        red
+    }
+
+}

@@ -1,0 +1,7 @@
+namespace dalnetix.Core.Attribute 
+{
+    public interface INumericAttribute
+    {
+        int AsInteger { get; }
+    }
+}

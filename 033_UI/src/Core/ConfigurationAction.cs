@@ -1,0 +1,11 @@
+namespace dalnetix.Core
+{
+    public enum ConfigurationAction : byte
+    {
+        None = 0,
+        Load = 1,
+        Store = 2,
+        Reload = 3,
+        Reset = 4
+    }
+}

@@ -1,0 +1,9 @@
+namespace dalnetix.UI
+{
+    public interface IMarkableCanvas
+    {
+        void Mark();
+
+        void Unmark();
+    }
+}

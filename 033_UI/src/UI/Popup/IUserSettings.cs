@@ -1,0 +1,10 @@
+using System.Xml;
+
+namespace dalnetix.UI.Popup
+{
+    public interface IUserSettings 
+    {
+        void onLoadUserSettings(XmlReader xml);
+        void writeUserSettings(XmlWriter xml);
+    }
+}

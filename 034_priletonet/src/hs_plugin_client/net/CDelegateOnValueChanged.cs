@@ -1,0 +1,4 @@
+namespace prileto_net
+{
+    public delegate void DelegateOnValueChanged();
+}

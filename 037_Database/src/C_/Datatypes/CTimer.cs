@@ -1,0 +1,9 @@
+namespace Quadconverter.Datatypes
+{
+	class CTimer
+	{
+		public CTimer()
+		{
+		}
+	}
+}
