@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 
-namespace Quadconverter
+namespace dalnetix
 {
-	internal class CTranslate
+	public static class CTranslate
 	{
 		static string langCode;
 		static Dictionary<string, string> transDict;
@@ -14,6 +14,11 @@ namespace Quadconverter
 				langCode = value;
 				transDict = new Dictionary<string, string>();
 			}
+		}
+
+		public static string LanguageCode
+		{
+			get { return langCode; }
 		}
 
 		public static string translate(string _key)
@@ -37,7 +42,7 @@ namespace Quadconverter
 			}
 			catch (System.Exception ex)
 			{
-				CLog.logError(ex.ToString(), CLog.Errortype.fatal, "kfreadtransdata", CLog.Itemtype.none, 0);
+				CLog.logError("kfreadtransdata", ex);
 			}
 		}
 		
@@ -50,7 +55,7 @@ namespace Quadconverter
 			}
 			catch (System.Exception ex)
 			{
-				CLog.logError(ex.ToString(), CLog.Errortype.fatal, "kfreadtransdata", CLog.Itemtype.none, 0);
+				CLog.logError("kfreadtransdata", ex);
 			}
 		}
 	
@@ -86,7 +91,7 @@ namespace Quadconverter
         	}
         	catch (System.Exception ex)
 			{
-				CLog.logError(ex.ToString(), CLog.Errortype.warning, "kwloadxml", CLog.Itemtype.none, 0);
+				CLog.logError("kwloadxml", ex);
 			}
 		}
 
