@@ -2,6 +2,7 @@ using System.Text;
 using System.Xml;
 using System.Windows.Forms;
 using System.ComponentModel;
+using dalnetix; // CTranslate
 
 namespace quad_client_config_editor
 {

@@ -1,8 +1,11 @@
 using VisualHint.SmartPropertyGrid;
 using System.ComponentModel;
-using VisualHint.SmartPropertyGrid.Localization;
+// the stand-in (stubs/SmartPropertyGrid) has no Localization namespace; the aliases settle the clash with WinForms/ComponentModel
+using PropertyGrid = VisualHint.SmartPropertyGrid.PropertyGrid;
+using PropertyChangedEventArgs = VisualHint.SmartPropertyGrid.PropertyChangedEventArgs;
 using System.Windows.Forms;
 using System;
+using dalnetix; // CTranslate
 using dalnetix.L10N;
 using System.Collections.Generic;
 
