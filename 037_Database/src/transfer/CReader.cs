@@ -136,6 +136,7 @@ namespace Quadconverter
 
                         String[] tplName = tplList[i].Split(Path.DirectorySeparatorChar);
                         newPlugin.id = tplName[tplName.Length - 1];
+                        newPlugin.path = tplPath;
 
                         String filename = Path.Combine(tplPath, "interface.xml");
                         String filenameVersion = Path.Combine(tplPath, "version.xml");

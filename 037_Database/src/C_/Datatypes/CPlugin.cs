@@ -12,6 +12,7 @@ namespace Quadconverter.Datatypes
 		public string name = "";
 		public string namespc = "";
 		public string masterID = "";
+		public string path = "";  // package folder
 		public GraphicsSource IconSource { get; internal set; }
 		public bool remanent;
 		public bool UseComponents { get; internal set; }

@@ -47,7 +47,7 @@ namespace Quadconverter
                     {
                         foreach (CSlot s in fd.device.tplToslotIDs.Keys)
                         {
-                            if (s.type == CSlot.Slottype.st_ko
+                            if (s.type == CSlot.Slottype.st_ko_num
                                 || s.type == CSlot.Slottype.st_ko_text)
                             {
                                 if (fd.device.tplToslotIDs[s] > 0)
@@ -271,7 +271,7 @@ namespace Quadconverter
                     }
                     foreach (CSlot s in d.tplToslotIDs.Keys)
                     {
-                        if (s.type == CSlot.Slottype.st_ko
+                        if (s.type == CSlot.Slottype.st_ko_num
                                 || s.type == CSlot.Slottype.st_ko_text)
                         {
                             if (d.tplToslotIDs[s] > 0)

@@ -15,7 +15,7 @@ namespace Quadconverter
 
         public static void writeToFile(List<string> _content, string _filename)
         {
-            string fullFilename = CConfig.OutputPath + _filename;
+            string fullFilename = local(CConfig.OutputPath + _filename);
             CLog.logInfo("WRITE file: " + fullFilename);
             checkDirs(fullFilename);
 
@@ -24,7 +24,7 @@ namespace Quadconverter
 
         public static void writeToFile(List<string> _content, string _filename, Encoding _enc)
         {
-            string fullFilename = CConfig.OutputPath + _filename;
+            string fullFilename = local(CConfig.OutputPath + _filename);
             CLog.logInfo("WRITE file: " + fullFilename);
             checkDirs(fullFilename);
 
@@ -33,17 +33,17 @@ namespace Quadconverter
 
 		public static void copyFile(string _fileSrc, string _fileDst)
 		{
-            string fullFileSrc= CConfig.OutputPath + _fileSrc;
-			string fullFileDst = CConfig.OutputPath + _fileDst;
+            string fullFileSrc= local(CConfig.OutputPath + _fileSrc);
+			string fullFileDst = local(CConfig.OutputPath + _fileDst);
 			checkDirs(fullFileDst);
             System.IO.File.Copy(fullFileSrc, fullFileDst, true);
 		}
 
         public static List<string> readFromFile(string _filename)
         {
-            if(System.IO.File.Exists(CConfig.ProjectPath + _filename))
+            string fullFilename = local(CConfig.ProjectPath + _filename);
+            if(System.IO.File.Exists(fullFilename))
             {
-                string fullFilename = CConfig.ProjectPath + _filename;
                 CLog.logInfo("READ file: " + fullFilename);
                 return new List<string>(System.IO.File.ReadAllLines(fullFilename, encoding));
             }
@@ -51,6 +51,12 @@ namespace Quadconverter
 			return new List<string>();
         }
         
+        // the code joins paths with '\\'; elsewhere than on Windows they take the system's separator
+        public static string local(string _path)
+        {
+            return _path.Replace('\\', Path.DirectorySeparatorChar);
+        }
+
         public static void checkDirs(string _path)
         {
             String dirName = System.IO.Path.GetDirectoryName(_path);
@@ -65,8 +71,8 @@ namespace Quadconverter
             byte[] buffer = new byte[BufferSize];
             int bytesRead = 0;
 
-			checkDirs(CConfig.OutputPath + _target);
-            using (ZipOutputStream targetOutputStream = new ZipOutputStream(File.Create(CConfig.OutputPath + _target)))
+			checkDirs(local(CConfig.OutputPath + _target));
+            using (ZipOutputStream targetOutputStream = new ZipOutputStream(File.Create(local(CConfig.OutputPath + _target))))
             {
                 targetOutputStream.SetLevel(9); // 0-9, 9 being the highest level of compression
                 foreach (string source in _sources)

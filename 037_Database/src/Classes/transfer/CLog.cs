@@ -146,12 +146,14 @@ namespace Quadconverter
 
         public static void showInfo()
         {
-            System.Diagnostics.Process.Start("notepad", myInfoPath);
+            try { System.Diagnostics.Process.Start("notepad", myInfoPath); }
+            catch (System.ComponentModel.Win32Exception) { } // no notepad outside Windows
         }
 
         public static void showError()
         {
-            System.Diagnostics.Process.Start("notepad", myErrPath);
+            try { System.Diagnostics.Process.Start("notepad", myErrPath); }
+            catch (System.ComponentModel.Win32Exception) { } // no notepad outside Windows
         }
     }
 }

@@ -14,14 +14,14 @@ namespace Quadconverter.OutputFiles
             // garantiert, dass die transfer.log von C# geschrieben wird. Andernfalls Zugriffsproblem 62.
             try
             {
-                if (File.Exists(CConfig.OutputPath + "\\quadconfig\\transfer\\transfer.log"))
-                    File.Delete(CConfig.OutputPath + "\\quadconfig\\transfer\\transfer.log");
+                if (File.Exists(CFileIO.local(CConfig.OutputPath + "\\quadconfig\\transfer\\transfer.log")))
+                    File.Delete(CFileIO.local(CConfig.OutputPath + "\\quadconfig\\transfer\\transfer.log"));
             }
             catch
             { }
             XmlWriterSettings xmlset = new XmlWriterSettings();
             xmlset.Encoding = Encoding.GetEncoding(28591);
-            XmlWriter xml = XmlWriter.Create(CConfig.OutputPath + "\\quadconfig\\transfer\\transfer_.log", xmlset);
+            XmlWriter xml = XmlWriter.Create(CFileIO.local(CConfig.OutputPath + "\\quadconfig\\transfer\\transfer_.log"), xmlset);
             xml.WriteStartElement("transfer");
             xml.WriteStartElement("state");
             xml.WriteString(globalStatus.ToString());
@@ -47,7 +47,7 @@ namespace Quadconverter.OutputFiles
             CFileIO.copyFile("\\quadconfig\\transfer\\transfer_.log", "\\quadconfig\\transfer\\transfer.log");
             try
             {
-                File.Delete(CConfig.OutputPath + "\\quadconfig\\transfer\\transfer_.log");
+                File.Delete(CFileIO.local(CConfig.OutputPath + "\\quadconfig\\transfer\\transfer_.log"));
             }
             catch
             { }

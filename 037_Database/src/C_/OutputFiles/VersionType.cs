@@ -1,0 +1,5 @@
+namespace Quadconverter.OutputFiles
+{
+	// kind of a CVersionInfo entry: plug-ins sort before templates
+	enum VersionType { PlugIn, Template }
+}
