@@ -64,6 +64,11 @@ namespace de.welvavia.config_net.data.type
             return false;
         }
 
+        public override string ToString()
+        {
+            return Name;
+        }
+
         protected void LoadLink(CPluginLink _link, XmlReader _xml, string _attribute)
         {
             int _id;

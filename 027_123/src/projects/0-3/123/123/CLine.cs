@@ -35,7 +35,7 @@ namespace diagramm_config
             get { return _color; }
             set { _color = value; }
         }
-        CAxis _axis;
+        CAxis _axis = CAxis.axis1; // a new line is on axis 1 (SaveToArray writes its axis when there are two)
         public CAxis axis
         {
             get { return _axis; }
