@@ -9,6 +9,7 @@ using System.Collections.Generic;
 
 namespace dalnetix.UI.Components
 {
+    using Panel = System.Windows.Controls.Panel; // dalnetix.UI.Panel is a namespace
     /// <summary>
     /// An infrastructure to store styles and templates then execute them.
     /// </summary>

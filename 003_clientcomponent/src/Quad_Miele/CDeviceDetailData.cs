@@ -8,6 +8,7 @@ using dalnetix;
 namespace prileto_quad_miele
 {
     using Selsatia.QuadClient.Framework.UI;
+    using dalnetix.UI.Cell;
 
     internal sealed class CDeviceDetailData
     {
@@ -19,7 +20,7 @@ namespace prileto_quad_miele
         internal CTextData CaptionData { get; private set; }
         internal CTextData RoomData { get; private set; }
         internal CTextData NotificationData { get; private set; }
-        internal CLineData LineData { get; private set; }
+        internal CLine.Data LineData { get; private set; }
         internal CButtonData IconAction1Data { get; private set; }
         internal CButtonData IconAction2Data { get; private set; }
 
@@ -58,7 +59,7 @@ namespace prileto_quad_miele
                                     NotificationData = new CTextData(xml);
                                     break;
                                 case "line":
-                                    LineData = new CLineData(xml);
+                                    LineData = new CLine.Data(xml);
                                     break;
                                 case "ico_action1":
                                     IconAction1Data = new CButtonData(xml);

@@ -5,6 +5,7 @@ using System.Windows.Controls;
 
 using Selsatia.QuadClient.Framework.Tool;
 using Selsatia.QuadClient.Framework.UI;
+using dalnetix.UI;
 using Selsatia.QuadClient.Plugins.Miele.Core;
 using Selsatia.QuadClient.Plugins.Miele.Net;
 using Miele = Selsatia.QuadClient.Plugins.Miele.Core;
@@ -75,7 +76,7 @@ namespace prileto_quad_miele
                     // Device navigator/iterator logic...
                     this.scroller.AdditionalButtonAvailable = true;
                     this.Children.Add(this.scroller);
-                    this.scroller.Run(this.Scroll, this.ShowOverview);
+                    this.scroller.run(this.Scroll, this.ShowOverview);
                 }
 
                 // Create the defined slotted property panner/banner.
@@ -122,7 +123,7 @@ namespace prileto_quad_miele
 
                 if (scroller != null)
                 {
-                    scroller.Clear();
+                    scroller.clear();
                     scroller = null;
                 }
 
@@ -168,7 +169,7 @@ namespace prileto_quad_miele
             this.device = device;
 
             // Applying filters by value.
-            scroller.Reset(0);
+            scroller.itemCount = 0;
             SetNavigatorState(index);
 
             // Applying zero (0) index filter.
@@ -184,7 +185,7 @@ namespace prileto_quad_miele
             int slots = data.NavigatorData.SlotCount;
 
             // Using this property to indicate moveable max value range.
-            scroller.Reset(count);
+            scroller.itemCount = count;
             scrollBar.calcSize(slots, count);
 
             // Set indicated slot to outer property space.

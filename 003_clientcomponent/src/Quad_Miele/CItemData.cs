@@ -5,6 +5,7 @@ using dalnetix;
 namespace prileto_quad_miele
 {
     using Selsatia.QuadClient.Framework.UI;
+    using dalnetix.UI;
 
     internal sealed class CItemData
     {

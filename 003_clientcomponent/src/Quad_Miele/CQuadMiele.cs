@@ -330,7 +330,7 @@ namespace prileto_quad_miele
 
                 // Load again - device state refresh from Miele Gateway.
                 devices.Load();
-                overview.navigator.Reset(devices.Count);
+                overview.navigator.itemCount = devices.Count;
                 overview.ShowDevices(pos);
                 ShowOverview();
 

@@ -6,6 +6,9 @@ namespace dalnetix.Core
         Load = 1,
         Store = 2,
         Reload = 3,
-        Reset = 4
+        Reset = 4,
+        Apply = Store,
+        Abort = Reload,
+        Clear = 5
     }
 }

@@ -20,6 +20,8 @@ namespace dalnetix.Core
 
         [Attribute.Localization("#unit.MilesPerHour")]
         [Attribute.SIUnit("mph")]
-        MilesPerHour = 4
+        MilesPerHour = 4,
+
+        Miles = MilesPerHour
     }
 }

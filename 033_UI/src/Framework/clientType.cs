@@ -4,6 +4,9 @@ namespace dalnetix
     {
         ctUnknown = 0,
         ctQuadClient = 1,
+        Pro = ctQuadClient,         // the native desktop client (prileto_net)
+        NATIVE_TYPE = ctQuadClient,
+        _SYSTEM = ctQuadClient,
         ctPluginClient = 2
     };
 }

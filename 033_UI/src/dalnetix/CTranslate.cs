@@ -5,7 +5,7 @@ namespace dalnetix
 	public static class CTranslate
 	{
 		static string langCode;
-		static Dictionary<string, string> transDict;
+		static Dictionary<string, string> transDict = new Dictionary<string, string>();
 		public static string _langCode
 		{
 			get { return langCode; }

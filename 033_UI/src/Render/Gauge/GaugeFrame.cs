@@ -14,6 +14,8 @@ using dalnetix.UI.Popup;
 
 namespace dalnetix.UI.Frame
 {
+    using Panel = System.Windows.Controls.Panel; // dalnetix.UI.Panel is a namespace
+    using ColorSet = dalnetix.UI.Components.Meter.ColorSet; // not dalnetix.UI.Popup.ColorSet
     public class GaugeFrame : CTagFrame, IConfigurable
     {
         public static readonly int GridID = string.Concat(typeof(GaugeFrame).FullName, typeof(Grid).Name).GetHashCode();

@@ -11,6 +11,7 @@ using System.Windows.Controls;
 //====================================================
 namespace dalnetix.UI.Extension
 {
+    using Panel = System.Windows.Controls.Panel; // dalnetix.UI.Panel is a namespace
     public static class PanelExtensions
     {
         #region + Attached Dependency Properties +

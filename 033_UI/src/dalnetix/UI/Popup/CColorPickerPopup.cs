@@ -99,7 +99,7 @@ namespace dalnetix.UI.Popup
 				this.BackgroundIcon._icon = data.BackgroundIconName;
 			}
 			this.ColorSpace = colorspace;
-            isRGBW = whiteSlider;
+            sliderFlag = whiteSlider;
             this.useSaturation = useSaturation;
 
             selectSaturationSlider(useSaturation);
@@ -146,7 +146,7 @@ namespace dalnetix.UI.Popup
 
 		protected virtual void onClickColorSlider()
 		{
-			CColorSliderPopup.Item.Show("SLIDER", null, onFinishColorSlider, null, new RGBValue(RGB.ColorRed, RGB.ColorGreen, RGB.ColorBlue), ColorSpace, isRGBW, useSaturation);
+			CColorSliderPopup.Item.Show("SLIDER", null, onFinishColorSlider, null, new RGBValue(RGB.ColorRed, RGB.ColorGreen, RGB.ColorBlue), ColorSpace, sliderFlag, useSaturation);
 		}
 
 		protected virtual void onFinishColorSlider(PopupResult _result)

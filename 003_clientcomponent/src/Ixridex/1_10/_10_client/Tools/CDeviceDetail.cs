@@ -2,6 +2,7 @@ using System;
 using dalnetix;
 using Selsatia.QuadClient.Framework.Tool;
 using Selsatia.QuadClient.Framework.UI;
+using dalnetix.UI.Cell;
 using Selsatia.QuadClient.Plugins.Miele.Core;
 
 

@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using dalnetix;
 using Selsatia.QuadClient.Framework.Tool;
 using Selsatia.QuadClient.Framework.UI;
+using dalnetix.UI;
 using Selsatia.QuadClient.Plugins.Miele.Core;
 using Selsatia.QuadClient.Plugins.Miele.Net;
 
@@ -90,7 +91,7 @@ namespace prileto_quad_miele
 				{
 					navigator = new CNavigator(data.NavigatorData);
 					Children.Add(navigator);
-					navigator.Run(Scroll);
+					navigator.run(Scroll);
 				}
 				if (data.ScrollBarData != null)
 				{
@@ -131,7 +132,7 @@ namespace prileto_quad_miele
 				}
 				if (navigator != null)
 				{
-					navigator.Clear();
+					navigator.clear();
 					navigator = null;
 				}
 				if (scrollBar != null)
@@ -190,7 +191,7 @@ namespace prileto_quad_miele
 				navigator.Synchronize(index);
 				if (devices.Count != count)
 				{
-					navigator.Reset(devices.Count);
+					navigator.itemCount = devices.Count;
 				}
 			}
 			catch (System.Net.WebException ex)

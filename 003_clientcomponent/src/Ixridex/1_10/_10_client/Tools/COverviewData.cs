@@ -1,5 +1,6 @@
 using System.Xml;
 using Selsatia.QuadClient.Framework.UI;
+using dalnetix.UI;
 using dalnetix;
 
 

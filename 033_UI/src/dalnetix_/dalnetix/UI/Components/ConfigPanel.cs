@@ -1,5 +1,6 @@
 namespace dalnetix.UI.Components
 {
+    using Panel = System.Windows.Controls.Panel; // dalnetix.UI.Panel is a namespace
     using Extension;
     using System;
     using System.Windows.Controls;

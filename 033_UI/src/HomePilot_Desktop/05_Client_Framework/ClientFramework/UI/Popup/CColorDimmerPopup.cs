@@ -11,6 +11,7 @@ using dalnetix.Core.Extension;
 
 namespace dalnetix.UI.Popup
 {
+    using Panel = System.Windows.Controls.Panel; // dalnetix.UI.Panel is a namespace
     public class CColorDimmerPopup : CBaseColorPickerPopup
     {
         protected new class Data : CBaseColorPickerPopup.Data

@@ -19,6 +19,7 @@ using dalnetix.UI.Canvases;
 
 namespace dalnetix.UI.Popup
 {
+    using Panel = System.Windows.Controls.Panel; // dalnetix.UI.Panel is a namespace
     public class ColorPreset
     {
         public int ID;

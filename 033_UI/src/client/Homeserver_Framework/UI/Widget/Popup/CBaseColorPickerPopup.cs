@@ -6,7 +6,7 @@ using System.Windows.Media.Animation;
 using System.Xml;
 
 using RGBValue = dalnetix.Data.RGBValue;
-using RGBValue_HSB = dalnetix.Data.RGBValue_HSB;
+using RGBValue_HSB = dalnetix.Data.RGBValue; // RGBValue holds the HSB forms
 using ColorSpace = dalnetix.Data.ColorSpace;
 using dalnetix.Category.Device;
 using dalnetix.Category.Link;
@@ -19,6 +19,7 @@ using dalnetix.UI.Extension;
 
 namespace dalnetix.UI.Popup
 {
+	using Panel = System.Windows.Controls.Panel; // dalnetix.UI.Panel is a namespace
 	public class CBaseColorPickerPopup : CPopup
 	{
 		protected new class Data : CPopup.Data

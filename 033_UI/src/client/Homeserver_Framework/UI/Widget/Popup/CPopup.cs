@@ -17,6 +17,7 @@ using dalnetix.UI.Extension;
 
 namespace dalnetix.UI.Popup
 {
+	using Panel = System.Windows.Controls.Panel; // dalnetix.UI.Panel is a namespace
 	public abstract class CPopup : Canvas, IPopupBase
 	{
 		public enum PopupResult : byte
@@ -25,6 +26,8 @@ namespace dalnetix.UI.Popup
 			OK = 0x01,
 			Cancel = 0x02,
 			Update = 0x03,
+			Save = OK,
+			Abort = Cancel,
 		}
 
 		public enum AncestryModality : byte

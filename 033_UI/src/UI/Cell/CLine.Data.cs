@@ -3,12 +3,16 @@ using System.Windows;
 using System.Windows.Controls;
 
 using dalnetix;
+using dalnetix.Core.Extension;
 
-namespace Selsatia.QuadClient.Framework.UI
+namespace dalnetix.UI.Cell
 {
     using System.Xml;
 
-    public sealed class CLineData
+    public sealed partial class CLine
+    {
+    // Design XML: <line left top width height slots orientation="Vertical|Horizontal"><txt_key/><txt_value/><ico_separator/></line>
+    public sealed class Data
     {
         private int left;
         private int top;
@@ -26,7 +30,9 @@ namespace Selsatia.QuadClient.Framework.UI
         public int Height { get { return height; } }
         public int Slots { get { return slots; } }
 
-        internal CLineData(XmlReader xml)
+        public Orientation Orientation { get; private set; }
+
+        public Data(XmlReader xml)
         {
             LoadXMLData(xml);
         }
@@ -34,8 +40,10 @@ namespace Selsatia.QuadClient.Framework.UI
         private void LoadXMLData(XmlReader xml)
         {
             // Evaluate <line . . . . . . . /> attributes (XML).
+            xml.MoveToContent();
             if (xml.HasAttributes)
             {
+                Orientation = Orientation.Vertical.Parse<Orientation>(xml.GetAttribute("orientation"), true);
                 Int32.TryParse(xml.GetAttribute("left"), out left);
                 Int32.TryParse(xml.GetAttribute("top"), out top);
                 Int32.TryParse(xml.GetAttribute("width"), out width);
@@ -74,4 +82,5 @@ namespace Selsatia.QuadClient.Framework.UI
             return;
         }
     }
+}
 }

@@ -1,7 +1,7 @@
 using System.Xml;
 using dalnetix;
 
-namespace Selsatia.QuadClient.Framework.UI
+namespace dalnetix.UI
 {
    public sealed class CNavigatorData
    {
@@ -27,7 +27,7 @@ namespace Selsatia.QuadClient.Framework.UI
 
       #region Initialization
 
-      internal CNavigatorData(XmlReader xml)
+      public CNavigatorData(XmlReader xml)
       {
          LoadXMLData(xml);
       }

@@ -1,16 +1,16 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Selsatia.QuadClient.Framework.Tool;
+using dalnetix.UI.Extension;
 using dalnetix;
 
-namespace Selsatia.QuadClient.Framework.UI
+namespace dalnetix.UI.Cell
 {
-   public sealed class CLine : Canvas
+   public sealed partial class CLine : Canvas
    {
       #region Instance field(s)
 
-      private CLineData data;
+      private Data data;
       private CText key;
       private CText value;
       private CIconVector separator;
@@ -20,11 +20,11 @@ namespace Selsatia.QuadClient.Framework.UI
 
       #region Initialization
 
-      public CLine(CLineData data) : this(data, data.Top)
+      public CLine(Data data) : this(data, data.Top)
       {
       }
 
-      public CLine(CLineData data, int top)
+      public CLine(Data data, int top)
       {
          this.data = data;
 
@@ -98,7 +98,8 @@ namespace Selsatia.QuadClient.Framework.UI
 
       public void ClearContent()
       {
-         Tool.CCanvasUtils.ClearContent(key, value);
+         key.ClearContent();
+         value.ClearContent();
 
          if (separator != null)
             separator.Visualize(Visibility.Hidden);
@@ -120,10 +121,47 @@ namespace Selsatia.QuadClient.Framework.UI
          }
       }
 
+      // Lines of one Data below each other (Vertical) or side by side (Horizontal), added to area and run.
+      public static CLine[] CreateLines(Canvas area, Data data, int count, Orientation orientation)
+      {
+         CLine[] lines = new CLine[count];
+         for (int i = 0; i < count; i++)
+         {
+            lines[i] = new CLine(data, data.Top + (orientation == Orientation.Vertical ? i * data.Height : 0));
+            if (orientation == Orientation.Horizontal)
+               lines[i].SetValue(Canvas.LeftProperty, (double)(data.Left + i * data.Width));
+            lines[i].Last = i == count - 1;
+            area.Children.Add(lines[i]);
+            lines[i].Run();
+         }
+         return lines;
+      }
+
+      public static void ClearLines(Canvas area, CLine[] lines)
+      {
+         if (lines == null)
+            return;
+         foreach (CLine line in lines)
+         {
+            line.Clear();
+            area.Children.Remove(line);
+         }
+      }
+
       #endregion
 
 
       #region Instance propert(y/ies)
+
+      public CText Label
+      {
+         get { return key; }
+      }
+
+      public CText Value
+      {
+         get { return value; }
+      }
 
       public bool Last
       {

@@ -1,10 +1,8 @@
 using System;
 using System.Windows.Controls;
-using Selsatia.QuadClient.Plugins.Miele.Core;
-using Selsatia.QuadClient.Framework.Tool;
 using dalnetix;
 
-namespace Selsatia.QuadClient.Framework.UI
+namespace dalnetix.UI
 {
    public sealed class CNavigator : Canvas
    {
@@ -13,7 +11,7 @@ namespace Selsatia.QuadClient.Framework.UI
       private CNavigatorData data;
       private Action<int> onChange;
       private Action<int> onClick;
-      private int position, itemCount, slotCount, stepWidth;
+      private int position, count, slotCount, stepWidth;
 
       private CButton button;
       private CButton prevPageButton;
@@ -44,12 +42,12 @@ namespace Selsatia.QuadClient.Framework.UI
 
       #region Public instance method(s)
 
-      public void Run(Action<int> onChange)
+      public void run(Action<int> onChange)
       {
-         this.Run(onChange, null);
+         this.run(onChange, null);
       }
 
-      public void Run(Action<int> onChange, Action<int> onClick)
+      public void run(Action<int> onChange, Action<int> onClick)
       {
          try
          {
@@ -114,7 +112,7 @@ namespace Selsatia.QuadClient.Framework.UI
          }
       }
 
-      public void Clear()
+      public void clear()
       {
          try
          {
@@ -174,12 +172,15 @@ namespace Selsatia.QuadClient.Framework.UI
          }
       }
 
-      public void Reset(int itemCount)
+      public int itemCount
       {
-         this.itemCount = itemCount;
-         position = 0;
+         set
+         {
+            count = value;
+            position = 0;
 
-         EnableButtons();
+            EnableButtons();
+         }
       }
 
       public void Synchronize(int position)
@@ -198,11 +199,20 @@ namespace Selsatia.QuadClient.Framework.UI
 
       private void EnableButtons()
       {
-         button._active = AdditionalButtonAvailable;
-         prevLineButton._active = itemCount > slotCount && position >= stepWidth;
-         prevPageButton._active = prevLineButton._active;
-         nextLineButton._active = itemCount > slotCount && position < itemCount - slotCount + (itemCount % stepWidth);
-         nextPageButton._active = nextLineButton._active;
+         bool prev = count > slotCount && position >= stepWidth;
+         bool next = count > slotCount && position < count - slotCount + (count % stepWidth);
+
+         SetActive(button, AdditionalButtonAvailable);
+         SetActive(prevLineButton, prev);
+         SetActive(prevPageButton, prev);
+         SetActive(nextLineButton, next);
+         SetActive(nextPageButton, next);
+      }
+
+      private static void SetActive(CButton button, bool active)
+      {
+         if (button != null)
+            button._active = active;
       }
 
       private void OnClick()
@@ -226,7 +236,7 @@ namespace Selsatia.QuadClient.Framework.UI
       {
          int lastPosition = position;
 
-         if (position + stepWidth <= itemCount - slotCount + 1 + (itemCount % stepWidth))
+         if (position + stepWidth <= count - slotCount + 1 + (count % stepWidth))
             position += stepWidth;
 
          ExecuteOnChange(lastPosition);
@@ -247,10 +257,10 @@ namespace Selsatia.QuadClient.Framework.UI
       {
          int lastPosition = position;
 
-         if (position + slotCount <= itemCount - slotCount + 1 + (itemCount % stepWidth))
+         if (position + slotCount <= count - slotCount + 1 + (count % stepWidth))
             position += slotCount;
          else
-            position = itemCount - slotCount + (itemCount % stepWidth);
+            position = count - slotCount + (count % stepWidth);
 
          ExecuteOnChange(lastPosition);
       }
