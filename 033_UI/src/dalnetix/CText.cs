@@ -63,7 +63,7 @@ namespace dalnetix
         }
     }
 
-    // A text field on a Canvas, laid out from CTextData.
+    // A text field on a Canvas, laid out from CTextData; a "#key" text is shown translated (CTranslate).
     public class CText : Canvas
     {
         // <check text="true"> in the client config: log texts whose translation key is missing
@@ -95,7 +95,7 @@ namespace dalnetix
             _width = _data.Width;
             _height = _data.Height;
             Reload();
-            _text = CTranslate.translate(_data.myText);
+            _text = _data.myText;
         }
 
         public string _text
@@ -103,9 +103,10 @@ namespace dalnetix
             get { return myTextBlock.Text; }
             set
             {
-                myTextBlock.Text = value ?? string.Empty;
-                if (checkMode && value != null && value.StartsWith("#"))
-                    CLog.logInfo("Quad-FW", "CText: no translation for " + value);
+                string text = CTranslate.translate(value) ?? string.Empty;
+                myTextBlock.Text = text;
+                if (checkMode && text.StartsWith("#"))
+                    CLog.logInfo("Quad-FW", "CText: no translation for " + text);
             }
         }
 
