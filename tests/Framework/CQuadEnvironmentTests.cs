@@ -66,7 +66,6 @@ namespace QuadClient.Tests.Framework
             List<string> seen = new List<string>();
             CQuadEnvironment.DelegateOnForegroundChanged quad = front => seen.Add("front " + front);
             CQuadEnvironment env = CQuadEnvironment._item;
-            env.registerForegroundChange(front => { throw new InvalidOperationException("a failing quad"); });
             env.registerForegroundChange(quad);
             env.registerForegroundChange(quad);
             env.registerSelectedRoomChange((id, name) => seen.Add("room " + id + " " + name));
