@@ -108,7 +108,7 @@ namespace prileto_quad_cam
                 this.myUrl = xml.GetAttribute("url");
                 if (this.myUrl != null && this.myUrl.Length > 0)
                 {
-                    if (!this.myUrl.ToLower().StartsWith("http://"))
+                    if (!this.myUrl.ToLower().StartsWith("http://") && !this.myUrl.ToLower().StartsWith("https://"))
                     {
                         this.myUrl = "http://" + this.myUrl;
                     }

@@ -229,6 +229,8 @@ namespace prileto_quad_ajax
 
         private void CreateRefreshTimer()
         {
+            PageRefresh = Refresh; // clear() drops both, and show() comes again after clear() without a new run()
+            refreshTimerEventHandler = new ElapsedEventHandler(OnRefresh);
             refreshTimer = new System.Timers.Timer(60000 * refreshInterval);
             refreshTimer.Elapsed += refreshTimerEventHandler;
             refreshTimer.Start();
