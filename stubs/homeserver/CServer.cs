@@ -161,9 +161,9 @@ namespace HomeServerStandIn
             if (p[0] == "arch" && p.Length == 6)
                 body = archiv(p[1], p[2], int.Parse(p[3]), int.Parse(p[4]), int.Parse(p[5]));
             else if (p[0] == "msg" && p.Length == 3)
-                body = newestList("msgarch", "msg", "text", readData("msg/" + p[1] + ".txt"), int.Parse(p[2]));  // lines "yyyyMMddHHmmss|text"
+                body = newestList("msgarch", "msg", "text", readData("msg/" + p[1] + ".txt"), int.Parse(p[2]), false);  // lines "yyyyMMddHHmmss|text"
             else if (p[0] == "camarch" && p.Length == 3 && p[1] == "list")
-                body = newestList("camarch", "pic", "id", camPictures(p[2]), 1000);
+                body = newestList("camarch", "pic", "id", camPictures(p[2]), 1000, true);  // the camera archive quad reverses the list: oldest first
             else if (p[0] == "camarch" && p.Length == 4 && p[1] == "pic")
             {
                 string file = camArchivPic(p[2], p[3]);
@@ -270,13 +270,15 @@ namespace HomeServerStandIn
             });
         }
 
-        // <r><_list count="n"/> and one <_item date="row[0]" _attr="row[1]"/> per row, newest first (the first n, at most 1000)
-        private static byte[] newestList(string _list, string _item, string _attr, List<string[]> _rows, int _count)
+        // <r><_list count="n"/> and one <_item date="row[0]" _attr="row[1]"/> per row, the newest n (at most 1000), newest first or oldest first
+        private static byte[] newestList(string _list, string _item, string _attr, List<string[]> _rows, int _count, bool _oldestFirst)
         {
             if (_rows == null)
                 return null;
             _rows.Sort((a, b) => string.CompareOrdinal(b[0], a[0]));
             int n = Math.Min(_rows.Count, Math.Min(_count, 1000));
+            if (_oldestFirst)
+                _rows.Reverse(0, n);
             return xml(wr =>
             {
                 wr.WriteStartElement(_list);
