@@ -7,7 +7,6 @@ using System.Threading;
 using MailBee.Mime;
 
 using dalnetix;
-using prileto_net;
 
 namespace prileto_quad_email
 {

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Threading;
 
 using dalnetix;
-using prileto_net;
 
 namespace prileto_quad_email
 {

@@ -6,7 +6,6 @@ using dalnetix.UI.Panel;
 using System.Windows;
 using System.Xml;
 using dalnetix.UI.Frame;
-using prileto_net;
 
 namespace prileto_quad_email.UI {
     sealed class CMailItemFrame : CTextListFrame<CEmailItem> {
