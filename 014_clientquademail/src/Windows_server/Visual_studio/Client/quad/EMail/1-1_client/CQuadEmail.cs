@@ -234,6 +234,7 @@ namespace prileto_quad_email {
                                     try {
                                         CEmailAccount account = new CEmailAccount();
                                         account.onProjectData(reader);
+                                        account.Index = myAccountList.myItemList.Count;   // its tag is written from the first scan on
                                         myAccountList.myItemList.Add(account);
                                     } catch {
                                         CLog.logError("QuadEmail/LoadProject: Can't create account!");
@@ -274,6 +275,7 @@ namespace prileto_quad_email {
                                         try {
                                             CEmailAccount newAccount = new CEmailAccount();
                                             newAccount.onUserDefData(reader, true);
+                                            newAccount.Index = myAccountList.myItemList.Count;   // used if it is added: its tag is written from the first scan on
                                             bool newAccountAdded = true;
                                             foreach(CEmailAccount acc in myAccountList.myItemList) {
                                                 if (acc.AccountName == newAccount.AccountName) {
@@ -396,21 +398,21 @@ namespace prileto_quad_email {
                 else
                     DPT = _acc.DPT;
 
-                if (myRefreshAccount.HasNewMail()) {
-                    if (myRefreshAccount.LastDPTState != 1) {
+                if (_acc.HasNewMail()) {
+                    if (_acc.LastDPTState != 1) {
                         dalnetix.CLog.logInfo("EMAIL: write TAG: " + DPT + " = 1");
 
                         if (DPT >= 0)
                             CQuadEnvironment._item.writeTagNum(DPT, 1);
-                        myRefreshAccount.LastDPTState = 1;
+                        _acc.LastDPTState = 1;
                     }
                 } else {
-                    if (myRefreshAccount.LastDPTState != 0) {
+                    if (_acc.LastDPTState != 0) {
                         dalnetix.CLog.logInfo("EMAIL: write TAG: " + DPT + " = 0");
 
                         if (DPT >= 0)
                             CQuadEnvironment._item.writeTagNum(DPT, 0);
-                        myRefreshAccount.LastDPTState = 0;
+                        _acc.LastDPTState = 0;
                     }
                 }
             }
@@ -419,7 +421,8 @@ namespace prileto_quad_email {
         public void onAbortAction() {
             if (popupConfig != null) popupConfig.hide();
             CTastatur._item.hide();
-            CPopupPIN._item.hide();
+            if (popupPIN != null) popupPIN.hide();
+            myPinVisible = false;
         }
 
         // show digital quad
@@ -722,7 +725,7 @@ namespace prileto_quad_email {
         private void ShowFrame(int position) {
             listPanel.Collapse();
 
-            var items = selectedAccount.myItemList;
+            var items = selectedAccount.myItemList.FindAll(m => !m.DeleteFlag);   // the list shown; a deletion keeps its flag for the scan
             if (items != null && items.Count > 0) {
                 frameEmail = new CMailItemFrame();
 
