@@ -150,10 +150,10 @@ namespace prileto_quad_audio {
 
          try {
             if(myIsDir || !_withType) {
-               tmpName=myBaseUri+"\\"+myName;
+               tmpName=myBaseUri+System.IO.Path.DirectorySeparatorChar+myName;
             }
             else {
-               tmpName=myBaseUri+"\\"+myName+"."+myType;
+               tmpName=myBaseUri+System.IO.Path.DirectorySeparatorChar+myName+"."+myType;
             }
          }
          catch( Exception e ) {

@@ -61,6 +61,7 @@ namespace prileto_quad_audio {
       }
 
       public void onHaltPlugin() {
+         CAudioPlayer.create().halt();
       }
 
       public void onSetConfigState(bool _state) {
@@ -115,6 +116,7 @@ namespace prileto_quad_audio {
       public void run(Canvas _display) {
          myDisplay=_display;
 
+         CAudioPlayer.create().run(); // the player the line and action clicks hand their song or folder to (playLocal -> setBase)
          audioNav.run(baseUri);
       }
 

@@ -1,6 +1,8 @@
 using System;
 using System.Globalization;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("QuadClient.Tests")]
+
 namespace prileto_quad_meldungsarchive
 {
     internal class CMsgItem
