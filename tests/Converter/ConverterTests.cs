@@ -74,7 +74,7 @@ namespace QuadClient.Tests.Converter
 			Assert.Equal(CSlot.Slottype.st_ko_num, tpl.slots[0].type);
 			Assert.Equal(2, tpl.actions[0].actions[0].op);   // toggle
 			Assert.Same(tpl.slots[0], tpl.actions[0].actions[0].slot);
-			CPlugin plugin = CReader.plugins[0];
+			CPlugin plugin = CReader.plugins.Find(p => p.path.EndsWith("ajax"));
 			Assert.Equal("0-9", plugin.id);                   // version.xml's id, not the folder's name
 			Assert.Equal("prileto_quad_ajax.CQuadAjax", plugin.namespc);
 			Assert.Equal(1, plugin.instanceCount);

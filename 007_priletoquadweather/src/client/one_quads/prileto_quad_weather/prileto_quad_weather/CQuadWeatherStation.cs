@@ -312,7 +312,7 @@ namespace prileto_quad_weather {
             if (myDisplay == null) {
                 return 0;
             }
-            return myPanel_width / 2 * (1 - pos % 2);
+            return myPanel_left + myPanel_width / 2 * (1 - pos % 2);
         }
 
         private double GetTop(int pos) {
