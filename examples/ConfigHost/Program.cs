@@ -2,14 +2,19 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Reflection;
+using System.Windows.Forms;
 using System.Xml;
 using de.welvavia.config_framework;
+using de.welvavia.config_net;
+using de.welvavia.config_net.data;
 
 namespace ConfigHost
 {
     /// <summary>
     /// Runs a session file: the program's texts and project objects, then per &lt;plugin&gt; what a user does in the
-    /// configuration program's dialog (see README). Usage: ConfigHost.exe session.xml [projectDir]
+    /// configuration program's dialog, per &lt;bundle&gt; an export and an import (see README).
+    /// Usage: ConfigHost.exe session.xml [projectDir [targetProjectDir]]
     /// </summary>
     public static class Program
     {
@@ -17,7 +22,7 @@ namespace ConfigHost
         {
             if (args.Length < 1)
             {
-                Console.WriteLine("usage: ConfigHost.exe session.xml [projectDir]");
+                Console.WriteLine("usage: ConfigHost.exe session.xml [projectDir [targetProjectDir]]");
                 return 1;
             }
             XmlDocument session = new XmlDocument();
@@ -38,11 +43,14 @@ namespace ConfigHost
                         CQConfig.FW.Texts[el.GetAttribute("key")] = el.GetAttribute("default");
                         break;
                     case "object":
-                        CHsBase item = new CHsBase(int.Parse(el.GetAttribute("id")), int.Parse(el.GetAttribute("type")), el.GetAttribute("caption"));
+                        CHsBase item = new CMetaObject(el, int.Parse(el.GetAttribute("type")), null);
                         CQConfig.FW.Objects[item.ID] = item;
                         break;
                     case "plugin":
                         faults += RunPlugin(el, baseDir, project, lang);
+                        break;
+                    case "bundle":
+                        faults += RunBundle(el, baseDir, project, args.Length > 2 ? args[2] : Path.Combine(baseDir, el.GetAttribute("target")), lang);
                         break;
                 }
             }
@@ -96,6 +104,44 @@ namespace ConfigHost
                 Console.WriteLine("  saved: " + Encoding.UTF8.GetString(data).TrimStart('\uFEFF'));
             s.Close();
             return faults;
+        }
+
+        /// <summary>
+        /// The bundle plug-in as the program drives it: Init with the open project's objects, AddObject per &lt;add object&gt;,
+        /// WriteBundle to &lt;project&gt;/&lt;file&gt;; then the target project is opened and the bundle imported into it. The
+        /// import's dialog is confirmed as shown (its OK button), as a user accepting the proposed mapping.
+        /// </summary>
+        static int RunBundle(XmlElement _el, string _baseDir, string _project, string _target, string _lang)
+        {
+            Type type = Array.Find(Assembly.LoadFrom(Path.Combine(_baseDir, _el.GetAttribute("assembly"))).GetExportedTypes(),
+                t => typeof(IBundlePlugin).IsAssignableFrom(t) && !t.IsAbstract);
+            IBundlePlugin bundle = (IBundlePlugin)Activator.CreateInstance(type);
+            CHsProject source = CHsProject.Open(_project);
+            Console.WriteLine("==== " + type.FullName + ": " + bundle.Init(source.Items, _lang));
+            foreach (XmlElement add in _el.SelectNodes("add"))
+                bundle.AddObject(source.GetItem(int.Parse(add.GetAttribute("object"))), add.GetAttribute("up") == "true", add.GetAttribute("down") != "false");
+            string file = Path.Combine(_project, _el.GetAttribute("file"));
+            bundle.WriteBundle(_el.GetAttribute("name"), file);
+
+            CHsProject target = CHsProject.Open(_target);
+            Timer confirm = new Timer() { Interval = 200 };
+            confirm.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms)
+                    if (f.Modal && f.AcceptButton != null)
+                    {
+                        Console.WriteLine("  dialog '" + f.Text + "': OK");
+                        f.AcceptButton.PerformClick();
+                        break;
+                    }
+            };
+            confirm.Start();
+            bool done = bundle.Import(target.ProjectFile, file);
+            confirm.Stop();
+            Console.WriteLine("  import of " + file + " into " + target.ProjectFile + ": " + (done ? "done" : "FAILED"));
+            foreach (string data in Directory.GetFiles(Path.Combine(_target, "quadconfig", "plugins")))
+                Console.WriteLine("  " + Path.GetFileName(data) + ": " + File.ReadAllText(data).Trim('\uFEFF', ' ', '\r', '\n').Replace(Environment.NewLine, " "));
+            return done ? 0 : 1;
         }
 
         /// <summary> Shows a grid, enters the &lt;set member [n] value&gt; of the element and shows it again. </summary>

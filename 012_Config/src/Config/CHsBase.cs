@@ -11,7 +11,7 @@ namespace de.welvavia.config_framework
     /// </summary>
     public class CHsBase
     {
-        private string _Caption;
+        protected string _Caption;
 
         public CHsBase(int _id, int _itemType, string _caption)
         {
@@ -20,7 +20,7 @@ namespace de.welvavia.config_framework
             _Caption = _caption;
         }
 
-        public int ID { get; private set; }
+        public int ID { get; protected set; }
 
         public int ItemType { get; private set; }
 

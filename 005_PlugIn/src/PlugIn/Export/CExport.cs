@@ -147,8 +147,8 @@ namespace de.welvavia.bundle_plugin
 							try {
 								string parentname = xml.GetAttribute("parent") ?? string.Empty;
 								string id1 = xml.GetAttribute("id") ?? string.Empty;
-								string full_plugindata_name = @"quadconfig\plugins\" + parentname + "_" + id1 + ".xml";
-								string full_linkdata_name = @"quadconfig\plugins\links.xml";
+								string full_plugindata_name = Path.Combine("quadconfig", "plugins", parentname + "_" + id1 + ".xml");
+								string full_linkdata_name = Path.Combine("quadconfig", "plugins", "links.xml");
 								string full_plugin_path = Path.Combine(CHsProject.Project.ProjectPath, full_plugindata_name);
 								string full_link_path = Path.Combine(CHsProject.Project.ProjectPath, full_linkdata_name);
 								List<string> linkids = new List<string>();
@@ -482,7 +482,7 @@ namespace de.welvavia.bundle_plugin
 		
 	class BibZip
 	{
-		static string zipPath = "BibZip\\";
+		static string zipPath = "BibZip" + Path.DirectorySeparatorChar;
 		string fullZipPath = string.Empty;
 		string filename = string.Empty;
 
@@ -546,7 +546,7 @@ namespace de.welvavia.bundle_plugin
 			// This setting will strip the leading part of the folder path in the entries, to
 			// make the entries relative to the starting folder.
 			// To include the full path for each entry up to the drive root, assign folderOffset = 0.
-			int folderOffset = folderName.Length + (folderName.EndsWith("\\") ? 0 : 1);
+			int folderOffset = folderName.Length + (folderName.EndsWith(Path.DirectorySeparatorChar.ToString()) ? 0 : 1);
 
 			CompressFolder(folderName, zipStream, folderOffset);
 

@@ -41,7 +41,7 @@ namespace de.welvavia.config_framework
 
         public void LogError(string _msg)
         {
-            Console.Error.WriteLine("ERROR " + _msg);
+            de.welvavia.config_lib.CLog.Error.Log(_msg);
         }
 
         /// <summary> The project object with this ID, null if there is none. </summary>

@@ -146,9 +146,9 @@ namespace de.welvavia.bundle_plugin
 						}
 					}
 					else if (_xn.Name == "plugin" && _xn.FirstChild != null) {
-						string _file = "quadconfig\\plugins\\" + ((XmlElement)_xn).GetAttribute("parent") + "_" + ((XmlElement)_xn).GetAttribute("id") + ".xml";
+						string _file = Path.Combine("quadconfig", "plugins", ((XmlElement)_xn).GetAttribute("parent") + "_" + ((XmlElement)_xn).GetAttribute("id") + ".xml");
 						string _path = Path.Combine(CHsProject.Project.ProjectPath, _file);
-						string _dir = Path.Combine(CHsProject.Project.ProjectPath, "quadconfig\\plugins");
+						string _dir = Path.Combine(CHsProject.Project.ProjectPath, "quadconfig", "plugins");
 						if (isInsideFolder(_dir, _path)) {
 							XmlWriterSettings _settings = new XmlWriterSettings();
 							_settings.Indent = true;

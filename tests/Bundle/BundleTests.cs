@@ -1,0 +1,104 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml;
+using de.welvavia.bundle_plugin;
+using de.welvavia.config_framework;
+using de.welvavia.config_net;
+using de.welvavia.config_net.data;
+using Xunit;
+
+namespace QuadClient.Tests.Bundle
+{
+    [CollectionDefinition("bundle", DisableParallelization = true)]
+    public class BundleCollection { }
+
+    /// <summary> The bundle plug-in's export and import on copies of samples/, as the configuration example drives them. </summary>
+    [Collection("bundle")]
+    public class BundleTests
+    {
+        static readonly string Root = FindRoot();
+
+        static string FindRoot()
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "QuadClient.sln"))) dir = Path.GetDirectoryName(dir);
+            return dir;
+        }
+
+        // a copy of the sample project, project.xml changed by _edit
+        static string Project(Func<string, string> _edit = null)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "bundle_" + Guid.NewGuid().ToString("N"));
+            foreach (string f in Directory.GetFiles(Path.Combine(Root, "samples/quadconfig"), "*", SearchOption.AllDirectories))
+            {
+                string dst = Path.Combine(dir, "quadconfig", f.Substring(Path.Combine(Root, "samples/quadconfig/").Length));
+                Directory.CreateDirectory(Path.GetDirectoryName(dst));
+                File.Copy(f, dst);
+            }
+            string project = Path.Combine(dir, "quadconfig/project.xml");
+            File.WriteAllText(project, (_edit ?? (s => s))(File.ReadAllText(project)));
+            return dir;
+        }
+
+        [Fact]
+        public void ExampleExportsMenusWithWhatTheyOpenAndImportsThemRenumbered()
+        {
+            string source = Project(), target = Project(), session = Path.Combine(source, "bundle.xml");
+            XmlDocument s = new XmlDocument();
+            s.Load(Path.Combine(Root, "examples/ConfigHost/sample/bundle.xml"));
+            ((XmlElement)s.SelectSingleNode("//bundle")).SetAttribute("assembly", typeof(CExport).Assembly.Location);
+            s.Save(session);
+
+            Assert.Equal(0, ConfigHost.Program.Main(new[] { session, source, target }));
+            XmlDocument p = new XmlDocument();
+            p.Load(Path.Combine(target, "quadconfig/project.xml"));
+            XmlElement plugin = (XmlElement)p.SelectSingleNode("//plugin[@id!='500']"), floor = (XmlElement)p.SelectSingleNode("//floor[@id!='100']");
+            Assert.Equal(plugin.GetAttribute("id"), p.SelectSingleNode("//menu[@caption='Web page' and @id!='401']/@plugin1").Value);
+            Assert.Equal(floor.GetAttribute("id"), p.SelectSingleNode("//room[@id!='200']/@floorid").Value);
+            Assert.Equal(floor.GetAttribute("id"), p.SelectSingleNode("//menu[@caption='Rooms' and @id!='400']/@floor").Value);
+            Assert.Equal(p.SelectSingleNode("//device[@id!='10']/@id").Value, p.SelectSingleNode("//room[@id!='200']/roomdevice/@deviceid").Value);
+            Assert.Equal("1001", p.SelectSingleNode("//device[@id!='10']/@tpl_sw").Value);
+            Assert.Equal("508", p.SelectSingleNode("//info/@mid").Value);
+            Assert.Contains("starturl=\"http://127.0.0.1/\"", File.ReadAllText(Path.Combine(target, "quadconfig/plugins/0-9_" + plugin.GetAttribute("id") + ".xml")));
+        }
+
+        [Fact]
+        public void RoomDevicePullsItsDeviceAndACopyOfEachFunctionHoldingItAndCanBeRemoved()
+        {
+            CHsProject p = CHsProject.Open(Project(s => s.Replace("</project>", "<functions><function id='300' caption='Lights'>"
+                + "<functiondevice id='301' deviceid='10' caption='Light'/><functiondevice id='302' deviceid='11' caption='Other'/></function></functions></project>")));
+            CExport e = new CExport();
+            e.Init(p.Items);
+            e.AddObject(p.GetItem(200));
+
+            Assert.Equal(new[] { "301" }, e.bib["functions"][300].ChildNodes.Cast<XmlElement>().Select(x => x.GetAttribute("id")));
+            Assert.Equal(2, p.GetItem(300).Childs.Count());
+            Assert.True(e.bib["devices"].ContainsKey(10));
+            e.RemoveObject(201);
+            Assert.Empty(e.bib["rooms"][200].ChildNodes);
+        }
+
+        [Fact]
+        public void CancelInTheImportDialogLeavesTheProjectAsItWas()
+        {
+            string source = Project(), target = Project(), bundle = Path.Combine(source, "b.qclib");
+            CHsProject p = CHsProject.Open(source);
+            CExport e = new CExport();
+            e.Init(p.Items);
+            e.AddObject(p.GetItem(401));
+            e.WriteBundle("b", bundle);
+            string before = File.ReadAllText(Path.Combine(target, "quadconfig/project.xml"));
+
+            CHsProject.Open(target);
+            Timer t = new Timer() { Interval = 200 };
+            t.Tick += (o, a) => { Form f = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Modal); if (f != null) ((Button)f.CancelButton).PerformClick(); };
+            t.Start();
+            Assert.False(e.Import(Path.Combine(target, "quadconfig/project.xml"), bundle));
+            t.Stop();
+            Assert.Equal(before, File.ReadAllText(Path.Combine(target, "quadconfig/project.xml")));
+            Assert.Single(Directory.GetFiles(Path.Combine(target, "quadconfig/plugins")));
+        }
+    }
+}
