@@ -54,14 +54,15 @@ namespace QuadClient.Tests.Bundle
             Assert.Equal(0, ConfigHost.Program.Main(new[] { session, source, target }));
             XmlDocument p = new XmlDocument();
             p.Load(Path.Combine(target, "quadconfig/project.xml"));
-            XmlElement plugin = (XmlElement)p.SelectSingleNode("//plugin[@id!='500']"), floor = (XmlElement)p.SelectSingleNode("//floor[@id!='100']");
+            int mid = int.Parse(p.SelectSingleNode("//info/@mid").Value) - 8;   // eight objects come in, numbered after the target's highest id
+            XmlElement plugin = (XmlElement)p.SelectSingleNode("//plugin[@id>" + mid + "]"), floor = (XmlElement)p.SelectSingleNode("//floor[@id!='100']");
             Assert.Equal(plugin.GetAttribute("id"), p.SelectSingleNode("//menu[@caption='Web page' and @id!='401']/@plugin1").Value);
             Assert.Equal(floor.GetAttribute("id"), p.SelectSingleNode("//room[@id!='200']/@floorid").Value);
             Assert.Equal(floor.GetAttribute("id"), p.SelectSingleNode("//menu[@caption='Rooms' and @id!='400']/@floor").Value);
             Assert.Equal(p.SelectSingleNode("//device[@id!='10']/@id").Value, p.SelectSingleNode("//room[@id!='200']/roomdevice/@deviceid").Value);
             Assert.Equal("1001", p.SelectSingleNode("//device[@id!='10']/@tpl_sw").Value);
-            Assert.Equal("508", p.SelectSingleNode("//info/@mid").Value);
-            Assert.Contains("starturl=\"http://127.0.0.1/\"", File.ReadAllText(Path.Combine(target, "quadconfig/plugins/0-9_" + plugin.GetAttribute("id") + ".xml")));
+            Assert.Equal("0-9", plugin.GetAttribute("parent"));
+            Assert.Equal(File.ReadAllText(Path.Combine(source, "quadconfig/plugins/0-9_500.xml")), File.ReadAllText(Path.Combine(target, "quadconfig/plugins/0-9_" + plugin.GetAttribute("id") + ".xml")));
         }
 
         [Fact]
@@ -98,7 +99,7 @@ namespace QuadClient.Tests.Bundle
             Assert.False(e.Import(Path.Combine(target, "quadconfig/project.xml"), bundle));
             t.Stop();
             Assert.Equal(before, File.ReadAllText(Path.Combine(target, "quadconfig/project.xml")));
-            Assert.Single(Directory.GetFiles(Path.Combine(target, "quadconfig/plugins")));
+            Assert.Equal(Directory.GetFiles(Path.Combine(source, "quadconfig/plugins")).Length, Directory.GetFiles(Path.Combine(target, "quadconfig/plugins")).Length);
         }
     }
 }
