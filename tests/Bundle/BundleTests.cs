@@ -62,7 +62,10 @@ namespace QuadClient.Tests.Bundle
             Assert.Equal(p.SelectSingleNode("//device[@id!='10']/@id").Value, p.SelectSingleNode("//room[@id!='200']/roomdevice/@deviceid").Value);
             Assert.Equal("1001", p.SelectSingleNode("//device[@id!='10']/@tpl_sw").Value);
             Assert.Equal("0-9", plugin.GetAttribute("parent"));
-            Assert.Equal(File.ReadAllText(Path.Combine(source, "quadconfig/plugins/0-9_500.xml")), File.ReadAllText(Path.Combine(target, "quadconfig/plugins/0-9_" + plugin.GetAttribute("id") + ".xml")));
+            XmlDocument sent = new XmlDocument(), got = new XmlDocument();
+            sent.Load(Path.Combine(source, "quadconfig/plugins/0-9_500.xml"));
+            got.Load(Path.Combine(target, "quadconfig/plugins/0-9_" + plugin.GetAttribute("id") + ".xml"));
+            Assert.Equal(sent.DocumentElement.OuterXml, got.DocumentElement.OuterXml);
         }
 
         [Fact]
