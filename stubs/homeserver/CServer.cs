@@ -19,7 +19,7 @@ namespace HomeServerStandIn
     internal static class CServer
     {
         internal static string uploadPath;  // <OutputPath>/hsupload/quad of the Quadconverter
-        internal static string usersFile;   // XML with <user name pw usergrp su/> elements (project.xml)
+        internal static string usersFile;   // the Quadconverter's <OutputPath>/hsupload/system/user_stamm.txt
         internal static string dataPath;    // values.txt, arch/, msg/, camarch/, load/ (uploads)
         internal static readonly NumberFormatInfo nfi = CultureInfo.InvariantCulture.NumberFormat;
 
@@ -27,7 +27,7 @@ namespace HomeServerStandIn
         {
             if (_args.Length < 4)
             {
-                Console.WriteLine("usage: mono HomeServerStandIn.exe <port> <upload folder hsupload/quad> <users xml> <data folder>");
+                Console.WriteLine("usage: mono HomeServerStandIn.exe <port> <upload folder hsupload/quad> <users file hsupload/system/user_stamm.txt> <data folder>");
                 return 1;
             }
             int port = int.Parse(_args[0]);

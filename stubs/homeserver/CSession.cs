@@ -11,7 +11,6 @@ using System.IO;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
-using System.Xml;
 
 namespace HomeServerStandIn
 {
@@ -153,23 +152,22 @@ namespace HomeServerStandIn
             }
         }
 
-        // every <user name pw usergrp su/> element of the users file (read anew at each login)
+        // the users file the Quadconverter writes (hsupload/system/user_stamm.txt, Latin-1, read anew at each login):
+        // lines <id>|<name>|<password>|<user group>|<su 1/0>|...
         private static string[] findUser(string _name)
         {
-            using (XmlReader rd = XmlReader.Create(CServer.usersFile))
+            foreach (string line in File.ReadAllLines(CServer.usersFile, Encoding.GetEncoding(28591)))
             {
-                while (rd.Read())
+                string[] u = line.Split('|');
+                if (u.Length > 4 && u[1] == _name)
                 {
-                    if (rd.NodeType == XmlNodeType.Element && rd.Name == "user" && rd.GetAttribute("name") == _name)
+                    string pw = u[2];
+                    lock (myNewPasswords)
                     {
-                        string pw = rd.GetAttribute("pw") ?? "";
-                        lock (myNewPasswords)
-                        {
-                            if (myNewPasswords.ContainsKey(_name))
-                                pw = myNewPasswords[_name];
-                        }
-                        return new string[] { _name, pw, rd.GetAttribute("usergrp") ?? "0", rd.GetAttribute("su") ?? "false" };
+                        if (myNewPasswords.ContainsKey(_name))
+                            pw = myNewPasswords[_name];
                     }
+                    return new string[] { _name, pw, u[3], u[4] == "1" ? "true" : "false" };
                 }
             }
             return null;

@@ -183,7 +183,7 @@ namespace prileto_net
             }
         }
 
-        private void ExitApplication()
+        internal void ExitApplication()
         {
             if (myTCPServer != null)
             {

@@ -463,7 +463,6 @@ namespace prileto_net
 					}
 				}
                 CLog.logInfo("TCP-EMPFANG : " + recvString.ToString());
-				recvString.Length = 0;
             }
             catch (System.Exception _ex)
             {

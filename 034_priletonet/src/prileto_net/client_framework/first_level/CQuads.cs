@@ -5,7 +5,9 @@ using System.Windows.Controls;
 using System.Reflection;
 using System.Xml;
 using System.IO;
+#if !WAITS_FOR_ISSUE4
 using prileto_net.Quad;
+#endif
 
 namespace prileto_net
 {
@@ -52,6 +54,7 @@ namespace prileto_net
             dalnetix.CQuadEnvironment._item.scaleCamera = CConfig.scaleCamera;
             dalnetix.CQuadEnvironment._item.cbOnTopAndClearPopups = CMain._item.onTopAndClearPopups;
             dalnetix.CQuadEnvironment._item.cbOnTopEnqueue = CMain._item.onTopEnqueue;
+            dalnetix.CQuadEnvironment._item.cbOnTopDequeue = CMain._item.onTopDequeue;
             
             quadClassDict = new Dictionary<string, CQuadClass>();
             quadInstanceList = new List<CQuadInstance>();
@@ -498,6 +501,10 @@ namespace prileto_net
                                     dalnetix.CQuadListe.loadListeDataDefault(subReader);
                                     break;
 
+								case "layouts":
+									dalnetix.CDesignLayouts._item.loadDesignData(subReader);
+									break;
+#if !WAITS_FOR_ISSUE4
 								case "panels":
                                     prileto_net.Quad.CQuadPanels.LoadDesignData(subReader);
 									break;
@@ -509,6 +516,7 @@ namespace prileto_net
                                 case "popups":
                                     Quad.CQuadPopups.LoadDesignData(subReader);
                                     break;
+#endif
 							}
 						}
 					}
