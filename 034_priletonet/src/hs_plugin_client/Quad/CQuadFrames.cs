@@ -41,7 +41,7 @@ namespace prileto_net.Quad
                                         /* ---------------------------------------------------------------- */
                                         case "frame_basic_1x3":
                                             using (var subtree_ = subtree.ReadSubtree())
-                                                CBasicFrame.LoadDesignData(subtree_, 1);
+                                                CBasicFrame.LoadDesignData(subtree_, (dalnetix.UI.Panel.Tiler<CFrame>.Design)1);
                                             break;
                                         /* ---------------------------------------------------------------- */
                                         case "frame_item":

@@ -124,6 +124,12 @@ namespace dalnetix.UI.Popup
 			this.Document.Body.Text = text;
 		}
 
+		// Replaces the text of the popup while it is shown (e.g. after a language change).
+		public void SetText(string text)
+		{
+			this.PrepareText(text);
+		}
+
 		public override void onKeyUp(int key, bool isPrimary)
 		{
 			Key _key = (Key)key;

@@ -27,6 +27,7 @@ namespace dalnetix.UI.Popup
 			Cancel = 0x02,
 			Update = 0x03,
 			Save = OK,
+			Accept = OK,
 			Abort = Cancel,
 		}
 
@@ -95,7 +96,7 @@ namespace dalnetix.UI.Popup
 					this.BackgroundIconName = xml.GetAttribute("ico");
 				}
 
-				do
+				while (xml.Read()) // the children of the popup element, each handed whole to LoadDataAdditions when not known here
 				{
 					if (xml.NodeType == XmlNodeType.Element)
 					{
@@ -116,7 +117,6 @@ namespace dalnetix.UI.Popup
 						}
 					}
 				}
-				while (xml.Read());
 			}
 
 			protected virtual void LoadDataAdditions(System.Xml.XmlReader xml)
@@ -142,7 +142,7 @@ namespace dalnetix.UI.Popup
 			this.storyboard = new Storyboard();
 		}
 
-		private Panel display;
+		protected Panel display; // set by Run, or by a popup that lays itself out (CAlphaPopupBase.run)
 		private Storyboard storyboard;
 
         protected double Left
@@ -353,7 +353,7 @@ namespace dalnetix.UI.Popup
 		{
 			try
 			{
-				this.title._text = title;
+				if (this.title != null) this.title._text = title;
 				this.onFinish = onFinish;
 				if (display != null)
 				{
