@@ -5,9 +5,7 @@ using System.Windows.Controls;
 using System.Reflection;
 using System.Xml;
 using System.IO;
-#if !WAITS_FOR_ISSUE4
 using prileto_net.Quad;
-#endif
 
 namespace prileto_net
 {
@@ -504,7 +502,15 @@ namespace prileto_net
 								case "layouts":
 									dalnetix.CDesignLayouts._item.loadDesignData(subReader);
 									break;
-#if !WAITS_FOR_ISSUE4
+
+								case "popup_alpha":
+									dalnetix.CAlphaPopupBase.loadXmlData(subReader);
+									break;
+
+								case "keyboard":
+									dalnetix.CTastatur.loadXmlData(subReader);
+									break;
+
 								case "panels":
                                     prileto_net.Quad.CQuadPanels.LoadDesignData(subReader);
 									break;
@@ -516,7 +522,6 @@ namespace prileto_net
                                 case "popups":
                                     Quad.CQuadPopups.LoadDesignData(subReader);
                                     break;
-#endif
 							}
 						}
 					}
