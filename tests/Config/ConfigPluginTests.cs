@@ -181,6 +181,9 @@ namespace QuadClient.Tests.Config
             station.Set(fields, "ValueCount", 1, "#2fach");
             Assert.Equal(11, visible());
             Assert.Equal(2, Regex.Matches(Encoding.UTF8.GetString(station.Save()), "<value ").Count);
+            station.AddChild();   // a new station (one value) leaves the selected station's values as they were
+            Assert.Equal(11, visible());
+            Assert.Equal(3, Regex.Matches(Encoding.UTF8.GetString(station.Save()), "<value ").Count);
         }
     }
 }

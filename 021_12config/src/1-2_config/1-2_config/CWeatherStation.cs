@@ -308,6 +308,7 @@ namespace plugin_Weatherstation
         {
             if (fields != null)
             {
+                cnt = selectedItem.ValueCount.Count;   // the grid shows the selected station, whichever station changed its count
                 for (int i = 0; i < fields.Fields.Count; i++)
                 {
                     fields.Fields[i].Visible = true;
