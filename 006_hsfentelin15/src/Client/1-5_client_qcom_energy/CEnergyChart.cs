@@ -99,7 +99,7 @@ namespace prileto_quad_energy
             attr = _xml.GetAttribute("change_tax");
             if (attr != null)
             {
-                RateInfo.ChangeTax = DateTime.Parse(attr, CQuadEnergyGraphics.CultureInfo);
+                RateInfo.ChangeTax = DateTime.Parse(attr, cultureInfo);
             }
 
             attr = _xml.GetAttribute("previous_consumption");
@@ -126,6 +126,7 @@ namespace prileto_quad_energy
                 RateInfo.UpperThreshold = Int32.Parse(attr);
             }
 
+            RateInfo.ChargeList.Clear();
             if (!(_xml.IsEmptyElement))
             {
                 string startElement = _xml.Name;
@@ -151,6 +152,7 @@ namespace prileto_quad_energy
                                 ec.PricePerUnit = Double.Parse(attr, CQuadEnergyGraphics.CultureInfo);
                                 attr = _xml.GetAttribute("tax");
                                 ec.Tax = Double.Parse(attr, CQuadEnergyGraphics.CultureInfo);
+                                RateInfo.ChargeList.Add(ec);
                                 break;
                             default:
                                 break;
@@ -674,7 +676,10 @@ namespace prileto_quad_energy
                 || (_ri.ChangeTax <= DateTime.Now && _ri.ChangeTax != DateTime.MinValue))
             {
                 CEnergieCharge ec = new CEnergieCharge();
-                ec.ValidTo = _ri.ChangeBasicCharge.AddMinutes(-1);
+                DateTime myChange = DateTime.MaxValue;  // the earliest change date that has passed
+                foreach (DateTime d in new DateTime[] { _ri.ChangeBasicCharge, _ri.ChangePricePerUnit, _ri.ChangeTax })
+                    if (d <= DateTime.Now && d != DateTime.MinValue && d < myChange) myChange = d;
+                ec.ValidTo = myChange.AddMinutes(-1);
                 ec.BaseCharge = _ri.BaseCharge;
                 ec.PricePerUnit = _ri.PricePerUnit;
                 ec.Tax = _ri.Tax;

@@ -4,7 +4,8 @@ namespace prileto_quad_energy
     {
         green = 0,
         yellow = 1,
-        red = 2
+        red = 2,
+        noState = 3
     }
 
     internal enum EnergyType
