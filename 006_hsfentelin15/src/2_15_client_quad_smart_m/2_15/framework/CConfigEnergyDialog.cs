@@ -666,7 +666,7 @@ namespace prileto_quad_energy
                     {
                         myChangeBasicCharge = DateTime.Parse(fldNextBaseDate._value, CQuadEnergyGraphics.CultureInfo);
                     }
-                    else
+                    else if (store)   // an emptied field clears the date; a clear without store (after Esc on page 2) keeps it
                         myChangeBasicCharge = DateTime.MinValue;
 
                     fldNextBaseDate.clear();
@@ -679,7 +679,7 @@ namespace prileto_quad_energy
                     {
                         myChangePricePerUnit = DateTime.Parse(fldNextPPUDate._value, CQuadEnergyGraphics.CultureInfo);
                     }
-                    else
+                    else if (store)
                         myChangePricePerUnit = DateTime.MinValue;
                     fldNextPPUDate.clear();
                     fldNextPPUDate = null;
@@ -691,7 +691,7 @@ namespace prileto_quad_energy
                     {
                         myChangeTax = DateTime.Parse(fldNextTaxDate._value, CQuadEnergyGraphics.CultureInfo);
                     }
-                    else
+                    else if (store)
                         myChangeTax = DateTime.MinValue;
 
                     fldNextTaxDate.clear();
