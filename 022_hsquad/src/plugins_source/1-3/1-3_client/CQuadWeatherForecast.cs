@@ -422,9 +422,7 @@ namespace prileto_quad_weatherforecast
 
             if (requestTimer != null)
             {
-                requestTimer.Stop();
-                requestTimer.Elapsed -= OnRequestTimer;
-                requestTimer.Close();
+                requestTimer.Stop(); // the next show() starts it again; onHaltPlugin closes it
             }
 
             ClearForecast();
@@ -465,7 +463,6 @@ namespace prileto_quad_weatherforecast
                     container.Height = forecastFrameData.Height * 3;
                     display.Children.Add(container);
 
-                    double cellTop = forecastFrameData.Top;
                     double cellHeight = forecastFrameData.Height;
 
                     //
@@ -474,7 +471,7 @@ namespace prileto_quad_weatherforecast
                     for (int i = 0; i < forecastDayCount; i++)
                     {
                         CForecastFrame item = new CForecastFrame(forecastFrameData, i);
-                        item.SetValue(Canvas.TopProperty, i * cellHeight + cellTop);
+                        item.SetValue(Canvas.TopProperty, i * cellHeight); // the container stands at the frame's top already
 
                         // list of frames
                         frames.Add(item);
@@ -633,6 +630,7 @@ namespace prileto_quad_weatherforecast
                         else
                         {
                             ClearForecastData(item);
+                            selector._text = String.Concat(station, "  ", "[", syncTime, "]"); // no days: show the failure
                         }
                     }
                     catch (Exception exception)
