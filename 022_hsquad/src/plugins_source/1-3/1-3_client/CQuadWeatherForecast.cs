@@ -630,7 +630,6 @@ namespace prileto_quad_weatherforecast
                         else
                         {
                             ClearForecastData(item);
-                            selector._text = String.Concat(station, "  ", "[", syncTime, "]"); // no days: show the failure
                         }
                     }
                     catch (Exception exception)
