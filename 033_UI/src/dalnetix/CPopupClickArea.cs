@@ -56,7 +56,7 @@ namespace dalnetix
     }
 
     // A key area of a popup: reports press and release as key codes to its IPopupBase owner
-    // (onKeyDown/onKeyUp with isPrimary = true), shows ico_down while pressed and ico_sec in the secondary state.
+    // (onKeyDown/onKeyUp; isPrimary is false in the secondary state, which the popups read as disabled), shows ico_down while pressed and ico_sec in the secondary state.
     public class CPopupClickArea : Canvas
     {
         private IPopupBase myOwner;
@@ -163,7 +163,7 @@ namespace dalnetix
         {
             myIsDown = true;
             if (myOverlay != null) myOverlay.Visibility = Visibility.Visible;
-            myOwner.onKeyDown(myKey, true);
+            myOwner.onKeyDown(myKey, !_secState);
         }
 
         private void onMouseLeave(object sender, MouseEventArgs e)
@@ -176,7 +176,7 @@ namespace dalnetix
         {
             if (!myIsDown) return;
             onMouseLeave(sender, e);
-            myOwner.onKeyUp(myKey, true);
+            myOwner.onKeyUp(myKey, !_secState);
         }
     }
 }
