@@ -32,6 +32,7 @@ namespace obraNia.Feed.Extension
             Minor       = 0,
             Standard    = 1,
             Rigorous    = 2,
+            _0          = Minor,
         }
 
         public static string PlainText(this string text, ConsolidationLevel level)

@@ -8,16 +8,16 @@ using System.Windows;
 using System.Xml;
 using System.Timers;
 using System.Windows.Controls;
-using prileto_framework.UI.Extension;
-using prileto_framework.UI.Module;
-using prileto_framework.UI.Panel;
-using prileto_framework.UI.Popup;
+using dalnetix.UI.Extension;
+using dalnetix.UI.Module;
+using dalnetix.UI.Panel;
+using dalnetix.UI.Popup;
 using obraNia.UI;
-using prileto_net.DataTypes.Core;
-using prileto_framework;
+using dalnetix.Core;
+using dalnetix;
 
 using Timer = System.Timers.Timer;
-using TextPopup = prileto_framework.UI.Popup.CTextPopup;
+using TextPopup = dalnetix.UI.Popup.CTextPopup;
 
 namespace obraNia
 {
@@ -453,6 +453,10 @@ namespace obraNia
             if (type == 1 && quadList != null && channel != null && channel.ID == key)
             {
                 quadList.setDataList(channel.GetItems(), -1, OnDetailLineClick, null, true);
+            }
+            else if (type == 1 && quadList != null && channelPos < 0 && !configState)
+            {
+                RefreshMasterList();    // a channel loaded while the overview shows
             }
         }
 
@@ -926,7 +930,7 @@ namespace obraNia
         private void Reset()
         {
             channels.Clear();
-            channels.AddRange(projectChannels);
+            channels.AddRange(projectChannels.Select(projectChannel => projectChannel.Copy()));
 
             // Save and Update old Configuration
             if (isConfigurator)

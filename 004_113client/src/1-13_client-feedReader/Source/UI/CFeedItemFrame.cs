@@ -9,13 +9,11 @@ using System.Windows.Documents;
 using System.Windows.Media.Imaging;
 using System.Xml;
 using System.Xml.Linq;
-using obraNia.CSCv2._03_explicitTypes;
 using obraNia.Feed.Extension;
 using dalnetix;
 using dalnetix.CSC._05_systemTypes;
 using dalnetix.UI.Frame;
 using dalnetix.UI.Panel;
-using prileto_net;
 
 namespace obraNia.UI
 {
@@ -274,7 +272,7 @@ namespace obraNia.UI
 
         private void MarkAsRead()
         {
-            int code = !string.IsNullOrEmpty(Item.Id) ? Item.Id.GetHashCode() : Item.Title.GetHashCode();
+            int code = !string.IsNullOrEmpty(Item.Id) ? Item.Id.GetHashCode() : Item.Title.Text.GetHashCode();
             channel.ReadItems[code] = Item.PublishDate;
         }
 

@@ -71,7 +71,7 @@ namespace obraNia
 
         public void CheckReload()
         {
-            if (nextFetch <= DateTime.Now)
+            if (nextFetch <= DateTime.Now && (interval > 0 || feed == null)) // interval 0 = "off": loaded once
                 if (!string.IsNullOrEmpty(Url))
                     CheckReload(false);
         }
@@ -154,7 +154,7 @@ namespace obraNia
                     cItem.myText1 = item.PublishDate.DateTime.ToString();
                     cItem.myText2 = item.Title.PlainText();
 
-                    int ident = !string.IsNullOrEmpty(item.Id) ? item.Id.GetHashCode() : item.Title.GetHashCode();
+                    int ident = !string.IsNullOrEmpty(item.Id) ? item.Id.GetHashCode() : item.Title.Text.GetHashCode();
                     cItem.myIcon = ReadItems.ContainsKey(ident) ? ReadIcon : icon;
                     result.Add(cItem);
                 }
