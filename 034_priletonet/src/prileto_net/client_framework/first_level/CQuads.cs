@@ -52,6 +52,7 @@ namespace prileto_net
             dalnetix.CQuadEnvironment._item.scaleCamera = CConfig.scaleCamera;
             dalnetix.CQuadEnvironment._item.cbOnTopAndClearPopups = CMain._item.onTopAndClearPopups;
             dalnetix.CQuadEnvironment._item.cbOnTopEnqueue = CMain._item.onTopEnqueue;
+            dalnetix.CQuadEnvironment._item.cbOnTopDequeue = CMain._item.onTopDequeue;
             
             quadClassDict = new Dictionary<string, CQuadClass>();
             quadInstanceList = new List<CQuadInstance>();
@@ -497,6 +498,18 @@ namespace prileto_net
                                 case "quad_liste_full":
                                     dalnetix.CQuadListe.loadListeDataDefault(subReader);
                                     break;
+
+								case "layouts":
+									dalnetix.CDesignLayouts._item.loadDesignData(subReader);
+									break;
+
+								case "popup_alpha":
+									dalnetix.CAlphaPopupBase.loadXmlData(subReader);
+									break;
+
+								case "keyboard":
+									dalnetix.CTastatur.loadXmlData(subReader);
+									break;
 
 								case "panels":
                                     prileto_net.Quad.CQuadPanels.LoadDesignData(subReader);
