@@ -11,7 +11,6 @@ using Selsatia.QuadClient.Framework.Net;
 using Selsatia.QuadClient.Framework.Tool;
 using Selsatia.QuadClient.Plugins.Miele.Core;
 using dalnetix;
-using prileto_net;
 
 
 namespace prileto_quad_miele
@@ -483,7 +482,7 @@ namespace prileto_quad_miele
                     Notifications.RemoveAt(where);
 
                     // Finish device render enabling the plugin quad to endorse time-boundary.
-                    CMain._item.onTopDequeue();
+                    CQuadEnvironment._item.onTopDequeue();
                 }
                 return false;
             }

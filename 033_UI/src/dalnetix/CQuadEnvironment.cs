@@ -53,6 +53,7 @@ namespace dalnetix
         public Action<int, int> cbCallSequenceCmd;
         public Action<IQuadContent, int> cbOnTopAndClearPopups;
         public Action<IQuadContent, int, int> cbOnTopEnqueue;
+        public Action cbOnTopDequeue;
 
         public void forgroundChanged(bool _isFront)
         {
@@ -96,6 +97,7 @@ namespace dalnetix
         public void callSequenceCmd(int _seqId, int _cmd) { if (cbCallSequenceCmd != null) cbCallSequenceCmd(_seqId, _cmd); }
         public void onTopAndClearPopups(IQuadContent _quad, int _pos) { if (cbOnTopAndClearPopups != null) cbOnTopAndClearPopups(_quad, _pos); }
         public void onTopEnqueue(IQuadContent _quad, int _priority, int _lease) { if (cbOnTopEnqueue != null) cbOnTopEnqueue(_quad, _priority, _lease); }
+        public void onTopDequeue() { if (cbOnTopDequeue != null) cbOnTopDequeue(); }
 
         public void getArchiv(DateTime _start, int _blockSize, int _blockCount, int[] _keys, int[] _prec,
                               DelegateArchivItemComplete _onItemComplete, DelegateArchivComplete _onComplete)

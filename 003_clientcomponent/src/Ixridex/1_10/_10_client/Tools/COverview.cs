@@ -273,7 +273,7 @@ namespace prileto_quad_miele
 					CDevice frame = new CDevice(data.FrameData);
 					frames[i] = frame;
 
-					left = column ? 0 : left;
+					left = column ? data.FrameLeft : left;
 					top += column ? offsetY : 0;
 
 					frame.SetValue(Canvas.LeftProperty, left);
@@ -284,6 +284,7 @@ namespace prileto_quad_miele
 
 					Children.Add(frame);
 					frame.Run(ShowItem, i);
+					frame.Visualize(System.Windows.Visibility.Hidden); // shown by ShowDevices once it holds a device
 				}
 			}
 		}
