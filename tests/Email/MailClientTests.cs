@@ -21,12 +21,16 @@ namespace QuadClient.Tests.Email
     {
         // CEmailAccount holds its row (CAccountFrame, a WPF Canvas), so Mono, which has no PresentationFramework, cannot lay
         // the class out; an empty Canvas type, made when Mono looks for that assembly, lets it load. The row is not used here.
+        static AssemblyBuilder wpf;
         static MailClientTests()
         {
             AppDomain.CurrentDomain.AssemblyResolve += (_s, _e) => {
                 if (!_e.Name.StartsWith("PresentationFramework,")) return null;
-                AssemblyBuilder wpf = AssemblyBuilder.DefineDynamicAssembly(new AssemblyName("PresentationFramework"), AssemblyBuilderAccess.Run);
-                wpf.DefineDynamicModule("wpf").DefineType("System.Windows.Controls.Canvas", TypeAttributes.Public).CreateType();
+                if (wpf == null)
+                {
+                    wpf = AssemblyBuilder.DefineDynamicAssembly(new AssemblyName("PresentationFramework"), AssemblyBuilderAccess.Run);
+                    wpf.DefineDynamicModule("wpf").DefineType("System.Windows.Controls.Canvas", TypeAttributes.Public).CreateType();
+                }
                 return wpf;
             };
         }
