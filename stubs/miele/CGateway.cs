@@ -38,6 +38,8 @@ namespace MieleGatewayStandIn
             myAuth = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(s.GetAttribute("account") + ":" + s.GetAttribute("password")));
             myGroup = new IPEndPoint(IPAddress.Parse(s.GetAttribute("multicastIP")), int.Parse(s.GetAttribute("multicastPort")));
             myUdp.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastTimeToLive, 0);
+            // sent from the gateway's own address (the settings' ip): with 127.0.0.1 the datagrams go over loopback
+            myUdp.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, IPAddress.Parse(s.GetAttribute("ip")).GetAddressBytes());
             myPrefix = "http://" + s.GetAttribute("ip") + ":" + s.GetAttribute("port") + "/homebus/";
             myHttp.Prefixes.Add(myPrefix);
         }

@@ -63,7 +63,7 @@ namespace QuadClient.Tests.Miele
         private MieleMulticastReceiver Listen()
         {
             myUdp = new UdpClient(new IPEndPoint(IPAddress.Any, myMulticastPort));
-            myUdp.JoinMulticastGroup(IPAddress.Parse(Group));
+            myUdp.JoinMulticastGroup(IPAddress.Parse(Group), IPAddress.Loopback);   // the stand-in sends from 127.0.0.1
             myUdp.Client.ReceiveTimeout = 5000;
             return new MieleMulticastReceiver();
         }
