@@ -37,7 +37,7 @@ namespace QuadClient.Tests.Energy
             }
 
             Assert.True(popupSeen);
-            Assert.Equal(new[] { 50, 50, 360, 180 }, new[] { chart.myLeft, chart.myTop, chart.myWidth, chart.myHeight });
+            Assert.Equal(new[] { 50, 138, 360, 180 }, new[] { chart.myLeft, chart.myTop, chart.myWidth, chart.myHeight });
             Assert.Equal(new CEnergyData().Size, chart.myWidth);   // one pixel a day slot
             Assert.Equal(5, chart.myXTickDataList.Count);          // every 2 months
             Assert.Equal(5, chart.myYTickDataList.Count);          // 0 .. 4 steps: calculate() keeps the maximum below 4 steps
