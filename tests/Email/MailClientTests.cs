@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
-using System.Reflection.Emit;
 using System.Text;
 using System.Xml;
 using MailKit;
@@ -19,21 +17,8 @@ namespace QuadClient.Tests.Email
     // call it, from the dovecot that .ci/run starts (tests/Email/dovecot.conf: IMAP 10143, POP3 10110, password "secret").
     public class MailClientTests
     {
-        // CEmailAccount holds its row (CAccountFrame, a WPF Canvas), so Mono, which has no PresentationFramework, cannot lay
-        // the class out; an empty Canvas type, made when Mono looks for that assembly, lets it load. The row is not used here.
-        static AssemblyBuilder wpf;
-        static MailClientTests()
-        {
-            AppDomain.CurrentDomain.AssemblyResolve += (_s, _e) => {
-                if (!_e.Name.StartsWith("PresentationFramework,")) return null;
-                if (wpf == null)
-                {
-                    wpf = AssemblyBuilder.DefineDynamicAssembly(new AssemblyName("PresentationFramework"), AssemblyBuilderAccess.Run);
-                    wpf.DefineDynamicModule("wpf").DefineType("System.Windows.Controls.Canvas", TypeAttributes.Public).CreateType();
-                }
-                return wpf;
-            };
-        }
+        // CEmailAccount holds its row (CAccountFrame, a WPF Canvas): WpfShim lets the class load. The row is not used here.
+        static MailClientTests() { WpfShim.Init(); }
 
         // A mailbox of its own for a test, its inbox filled over IMAP.
         static string Mailbox(params MimeMessage[] _mails)
