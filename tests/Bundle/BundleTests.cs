@@ -18,36 +18,12 @@ namespace QuadClient.Tests.Bundle
     [Collection("bundle")]
     public class BundleTests
     {
-        static readonly string Root = FindRoot();
-
-        static string FindRoot()
-        {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "QuadClient.sln"))) dir = Path.GetDirectoryName(dir);
-            return dir;
-        }
-
-        // a copy of the sample project, project.xml changed by _edit
-        static string Project(Func<string, string> _edit = null)
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "bundle_" + Guid.NewGuid().ToString("N"));
-            foreach (string f in Directory.GetFiles(Path.Combine(Root, "samples/quadconfig"), "*", SearchOption.AllDirectories))
-            {
-                string dst = Path.Combine(dir, "quadconfig", f.Substring(Path.Combine(Root, "samples/quadconfig/").Length));
-                Directory.CreateDirectory(Path.GetDirectoryName(dst));
-                File.Copy(f, dst);
-            }
-            string project = Path.Combine(dir, "quadconfig/project.xml");
-            File.WriteAllText(project, (_edit ?? (s => s))(File.ReadAllText(project)));
-            return dir;
-        }
-
         [Fact]
         public void ExampleExportsMenusWithWhatTheyOpenAndImportsThemRenumbered()
         {
-            string source = Project(), target = Project(), session = Path.Combine(source, "bundle.xml");
+            string source = Repo.ProjectCopy(), target = Repo.ProjectCopy(), session = Path.Combine(source, "bundle.xml");
             XmlDocument s = new XmlDocument();
-            s.Load(Path.Combine(Root, "examples/ConfigHost/sample/bundle.xml"));
+            s.Load(Path.Combine(Repo.Root, "examples/ConfigHost/sample/bundle.xml"));
             ((XmlElement)s.SelectSingleNode("//bundle")).SetAttribute("assembly", typeof(CExport).Assembly.Location);
             s.Save(session);
 
@@ -71,7 +47,7 @@ namespace QuadClient.Tests.Bundle
         [Fact]
         public void RoomDevicePullsItsDeviceAndACopyOfEachFunctionHoldingItAndCanBeRemoved()
         {
-            CHsProject p = CHsProject.Open(Project(s => s.Replace("</project>", "<functions><function id='300' caption='Lights'>"
+            CHsProject p = CHsProject.Open(Repo.ProjectCopy(s => s.Replace("</project>", "<functions><function id='300' caption='Lights'>"
                 + "<functiondevice id='301' deviceid='10' caption='Light'/><functiondevice id='302' deviceid='11' caption='Other'/></function></functions></project>")));
             CExport e = new CExport();
             e.Init(p.Items);
@@ -87,7 +63,7 @@ namespace QuadClient.Tests.Bundle
         [Fact]
         public void CancelInTheImportDialogLeavesTheProjectAsItWas()
         {
-            string source = Project(), target = Project(), bundle = Path.Combine(source, "b.qclib");
+            string source = Repo.ProjectCopy(), target = Repo.ProjectCopy(), bundle = Path.Combine(source, "b.qclib");
             CHsProject p = CHsProject.Open(source);
             CExport e = new CExport();
             e.Init(p.Items);

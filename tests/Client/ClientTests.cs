@@ -17,7 +17,6 @@ namespace QuadClient.Tests.Client
     // thread drives it (bytes appended to recvString, then checkInput), its answers are read from a loopback socket.
     public class ClientTests : IDisposable
     {
-        private static readonly string Samples = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../samples");
         private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
         private readonly TcpListener server = new TcpListener(IPAddress.Loopback, 0);
         private readonly TcpClient client = new TcpClient();
@@ -106,7 +105,7 @@ namespace QuadClient.Tests.Client
             string lang = CTranslate._langCode;
             try
             {
-                CConfig.readConfigData(Path.Combine(Samples, "client/config.xml"));
+                CConfig.readConfigData(Repo.Sample("client/config.xml"));
                 Assert.Equal(new object[] { "127.0.0.1", 8080, "admin", "admin", "de", "de", "DE", "de", 1024, 768, 1, 1, 55100 },
                     new object[] { CConfig.homeServerIp, CConfig.homeServerPort, CConfig.loginUser, CConfig.loginPassword, CTranslate._langCode,
                         CConfig.LanguageCode, CConfig.CountryCode, CConfig.keyboardLanguage1, CConfig.screenWidth, CConfig.screenHeight,

@@ -11,43 +11,11 @@ namespace QuadClient.Tests.Converter
 	// the Quadconverter's jobs on samples/, run as Program.run runs them
 	public class ConverterTests
 	{
-		static readonly string Root = FindRoot();
-		static readonly string Samples = Path.Combine(Root, "samples");
-
-		static string FindRoot()
-		{
-			string dir = AppDomain.CurrentDomain.BaseDirectory;
-			while (!File.Exists(Path.Combine(dir, "QuadClient.sln"))) dir = Path.GetDirectoryName(dir);
-			return dir;
-		}
-
-		static string Temp()
-		{
-			string dir = Path.Combine(Path.GetTempPath(), "conv_" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(dir);
-			return dir;
-		}
-
-		// a copy of the sample's quadconfig with project.xml changed by _edit
-		static string Project(Func<string, string> _edit)
-		{
-			string dir = Path.Combine(Temp(), "quadconfig");
-			foreach (string f in Directory.GetFiles(Path.Combine(Samples, "quadconfig"), "*", SearchOption.AllDirectories))
-			{
-				string dst = dir + f.Substring(Path.Combine(Samples, "quadconfig").Length);
-				Directory.CreateDirectory(Path.GetDirectoryName(dst));
-				File.Copy(f, dst);
-			}
-			string project = Path.Combine(dir, "project.xml");
-			File.WriteAllText(project, _edit(File.ReadAllText(project)));
-			return dir;
-		}
-
 		static void Run(string _project, string _out, bool _submit)
 		{
 			CConfig.Mode = "check";
-			CConfig.readArgs(new[] { "/project:" + _project, "/out:" + _out, "/client:" + Path.Combine(Samples, "client"),
-				"/templates:" + Path.Combine(Samples, "templates"), "/plugins:" + Path.Combine(Samples, "plugins"), _submit ? "/submit" : "" });
+			CConfig.readArgs(new[] { "/project:" + _project, "/out:" + _out, "/client:" + Repo.Sample("client"),
+				"/templates:" + Repo.Sample("templates"), "/plugins:" + Repo.Sample("plugins"), _submit ? "/submit" : "" });
 			if (Form1.form == null) Form1.form = new Form1();
 			CProject.globalStatus = 0;
 			CReader.designs = null;
@@ -64,11 +32,11 @@ namespace QuadClient.Tests.Converter
 		[Fact]
 		public void ReadsTemplatesAndPluginPackages()
 		{
-			string dir = Temp();
+			string dir = Repo.Temp();
 			Form1.form = Form1.form ?? new Form1();
 			CLog.init(Path.Combine(dir, "e.log"), Path.Combine(dir, "i.log"));
-			CReader.readTemplatesPath(Path.Combine(Samples, "templates"));
-			CReader.readPluginsPath(Path.Combine(Samples, "plugins"));
+			CReader.readTemplatesPath(Repo.Sample("templates"));
+			CReader.readPluginsPath(Repo.Sample("plugins"));
 
 			CTemplate tpl = CReader.GetTemplate("switch");
 			Assert.Equal(CSlot.Slottype.st_ko_num, tpl.slots[0].type);
@@ -83,8 +51,8 @@ namespace QuadClient.Tests.Converter
 		[Fact]
 		public void CheckRunOnTheSampleIsCleanAndWritesNoUpload()
 		{
-			string output = Temp();
-			Run(Path.Combine(Samples, "quadconfig"), output, false);
+			string output = Repo.Temp();
+			Run(Repo.Sample("quadconfig"), output, false);
 
 			Assert.Equal("0", Load(output, "quadconfig/transfer/transfer.log").SelectSingleNode("/transfer/state").InnerText);
 			Assert.Single(CReader.users);
@@ -95,8 +63,8 @@ namespace QuadClient.Tests.Converter
 		[Fact]
 		public void RoomOnAMissingFloorIsReportedInTransferLog()
 		{
-			string output = Temp();
-			Run(Project(p => p.Replace("room id=\"200\" floorid=\"100\"", "room id=\"200\" floorid=\"999\"")), output, false);
+			string output = Repo.Temp();
+			Run(Path.Combine(Repo.ProjectCopy(p => p.Replace("room id=\"200\" floorid=\"100\"", "room id=\"200\" floorid=\"999\"")), "quadconfig"), output, false);
 
 			XmlDocument log = Load(output, "quadconfig/transfer/transfer.log");
 			Assert.Equal("2", log.SelectSingleNode("/transfer/state").InnerText);
@@ -109,13 +77,13 @@ namespace QuadClient.Tests.Converter
 		public void PermissionsAreTheGroupsOfFloorRoomDeviceAndPluginInstance()
 		{
 			// floor 1+2, room 1, device 1+2 -> KO 1 for group 1; the instance (group 2) links KO 1002 -> KO 2 for group 2
-			string project = Project(p => p.Replace("caption=\"House\" usergrps=\"1\"", "caption=\"House\" usergrps=\"3\"")
+			string project = Path.Combine(Repo.ProjectCopy(p => p.Replace("caption=\"House\" usergrps=\"1\"", "caption=\"House\" usergrps=\"3\"")
 				.Replace("deviceid=\"10\" usergrps=\"1\"", "deviceid=\"10\" usergrps=\"3\"")
-				.Replace("parent=\"0-9\" caption=\"Web page\" quad_2_pos=\"1\" quad_3_pos=\"1\" usergrps=\"1\"", "parent=\"0-9\" caption=\"Web page\" quad_2_pos=\"1\" quad_3_pos=\"1\" usergrps=\"2\""));
+				.Replace("parent=\"0-9\" caption=\"Web page\" quad_2_pos=\"1\" quad_3_pos=\"1\" usergrps=\"1\"", "parent=\"0-9\" caption=\"Web page\" quad_2_pos=\"1\" quad_3_pos=\"1\" usergrps=\"2\"")), "quadconfig");
 			File.AppendAllText(Path.Combine(project, "transfer/co.lst"), "2|1002\n");
 			File.WriteAllText(Path.Combine(project, "plugins/links.xml"), "<links><link id=\"1002\"/></links>");
 			File.WriteAllText(Path.Combine(project, "plugins/0-9_500.xml"), "<project><settings starturl=\"http://127.0.0.1/\" tag=\"1002\"/></project>");
-			string output = Temp();
+			string output = Repo.Temp();
 			Run(project, output, true);
 
 			Assert.Equal(new[] { "1|1", "2|2" }, File.ReadAllLines(Path.Combine(output, "hsupload/system/user_ko.txt")));
@@ -126,8 +94,8 @@ namespace QuadClient.Tests.Converter
 		[Fact]
 		public void SubmitWritesTheFilesTheClientDownloads()
 		{
-			string output = Temp();
-			Run(Path.Combine(Samples, "quadconfig"), output, true);
+			string output = Repo.Temp();
+			Run(Repo.Sample("quadconfig"), output, true);
 
 			string quad = Path.Combine(output, "hsupload/quad");
 			foreach (string f in new[] { "client/client_language.xml", "client/design_0/client_components.xaml.zip", "client/design_0/client_icons.xaml.zip",

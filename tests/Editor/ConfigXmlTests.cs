@@ -23,7 +23,7 @@ namespace QuadClient.Tests.Editor
         [Fact]
         public void SampleIsReadEditedAndSavedAndTheHashShowsTheChange()
         {
-            string sample = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../samples/client/config.xml");
+            string sample = Repo.Sample("client/config.xml");
             string file = TempCopy(File.ReadAllText(sample));
             CConfig_xml config = new CConfig_xml();
             config.readFile(file);

@@ -45,13 +45,6 @@ namespace QuadClient.Tests.Energy
             env.cbUploadUserDef = null;
         }
 
-        static string Sample(string _path)
-        {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "QuadClient.sln"))) dir = Path.GetDirectoryName(dir);
-            return Path.Combine(dir, "samples", _path);
-        }
-
         static object Get(object _obj, string _field) { return _obj.GetType().GetField(_field, Private).GetValue(_obj); }
         static void Set(object _obj, string _field, object _value) { _obj.GetType().GetField(_field, Private).SetValue(_obj, _value); }
 
@@ -59,7 +52,7 @@ namespace QuadClient.Tests.Energy
         public void ChartDesign_GivesGraphAreaTicksAndLegends()
         {
             CEnergyChartData chart = null;
-            using (XmlReader xml = XmlReader.Create(Sample("plugins/energygraph/design_1/design.xml")))
+            using (XmlReader xml = XmlReader.Create(Repo.Sample("plugins/energygraph/design_1/design.xml")))
             {
                 while (xml.Read())   // as CQuadEnergyGraphics.onDesignData walks its design
                     if (xml.NodeType == XmlNodeType.Element && xml.Name == "chart") chart = new CEnergyChartData(xml);
@@ -93,8 +86,8 @@ namespace QuadClient.Tests.Energy
 
             CQuadEnergyGraphics quad = new CQuadEnergyGraphics();
             quad.init(506, "Energy");
-            quad.onDesignData(File.ReadAllBytes(Sample("plugins/energygraph/design_1/design.xml")));
-            quad.onProjectData(File.ReadAllBytes(Sample("quadconfig/plugins/1-4_506.xml")));   // gas 7001, power 7003
+            quad.onDesignData(File.ReadAllBytes(Repo.Sample("plugins/energygraph/design_1/design.xml")));
+            quad.onProjectData(File.ReadAllBytes(Repo.Sample("quadconfig/plugins/1-4_506.xml")));   // gas 7001, power 7003
             quad.onUserDefData(System.Text.Encoding.UTF8.GetBytes(userdef));
             quad.run(null);
 
@@ -179,8 +172,8 @@ namespace QuadClient.Tests.Energy
         public void TrafficLight_TurnsByTheThresholdsOfTheChartsBroadcasts()
         {
             CQuadEnergyTendency quad = new CQuadEnergyTendency();
-            quad.onDesignData(File.ReadAllBytes(Sample("plugins/energytendency/design_1/design.xml")));
-            quad.onProjectData(File.ReadAllBytes(Sample("quadconfig/plugins/1-5_516.xml")));
+            quad.onDesignData(File.ReadAllBytes(Repo.Sample("plugins/energytendency/design_1/design.xml")));
+            quad.onProjectData(File.ReadAllBytes(Repo.Sample("quadconfig/plugins/1-5_516.xml")));
             Assert.True((bool)Get(quad, "gasEnabled"));
             CEnergyTendency sign = new CEnergyTendency((CEnergyTendencyData)Get(quad, "energyTendencyData"));
             foreach (string icon in new[] { "SignTopIcon", "SignMiddleIcon", "SignBottomIcon" })

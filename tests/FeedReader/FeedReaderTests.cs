@@ -18,16 +18,12 @@ namespace QuadClient.Tests.FeedReader
     // CQuadFeedReader, CFeedItemFrame and Channel (a field of type CQuadFeedReader) are WPF: Mono cannot load them.
     public class FeedReaderTests : IDisposable
     {
-        static readonly string Samples = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../samples/");
         readonly HttpListener server = new HttpListener();
         readonly string web;
 
         public FeedReaderTests()
         {
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            web = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
-            free.Stop();
+            web = "http://127.0.0.1:" + Repo.FreePort() + "/";
             server.Prefixes.Add(web);
             server.Start();
             server.BeginGetContext(Serve, null);
@@ -39,7 +35,7 @@ namespace QuadClient.Tests.FeedReader
             HttpListenerContext context;
             try { context = server.EndGetContext(result); server.BeginGetContext(Serve, null); }
             catch (Exception) { return; }
-            string file = Samples + "web" + context.Request.Url.AbsolutePath;
+            string file = Repo.Sample("web") + context.Request.Url.AbsolutePath;
             if (File.Exists(file))
             {
                 byte[] data = File.ReadAllBytes(file);
@@ -57,7 +53,7 @@ namespace QuadClient.Tests.FeedReader
         // the url of the n-th <channel> of the sample project data (config plug-in 1-13), pointed at this server
         string ChannelUrl(int n)
         {
-            XElement project = XElement.Load(Samples + "quadconfig/plugins/1-13_505.xml");
+            XElement project = XElement.Load(Repo.Sample("quadconfig/plugins/1-13_505.xml"));
             return project.Elements("channel").ElementAt(n).Attribute("url").Value.Replace("http://127.0.0.1:8000/", web);
         }
 

@@ -16,7 +16,7 @@ namespace QuadClient.Tests.Miele
     public class MieleGatewayTests : IDisposable
     {
         private const string Group = "239.255.10.3";
-        private readonly int myPort = FreePort(), myMulticastPort = FreePort();
+        private readonly int myPort = Repo.FreePort(), myMulticastPort = Repo.FreePort();
         private readonly CGateway myGateway;
         private UdpClient myUdp;
 
@@ -32,15 +32,6 @@ namespace QuadClient.Tests.Miele
         {
             if (myUdp != null) myUdp.Close();
             myGateway.stop();
-        }
-
-        private static int FreePort()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
         }
 
         // the quad's project data as the config plug-in 035 writes it
@@ -145,7 +136,7 @@ namespace QuadClient.Tests.Miele
         [Fact]
         public void GatewayFaults_AreWebExceptionsForTheMessagePage()
         {
-            WebException refused = Assert.Throws<WebException>(() => Client("xgw2000", FreePort()).CheckGatewayAccessibility());
+            WebException refused = Assert.Throws<WebException>(() => Client("xgw2000", Repo.FreePort()).CheckGatewayAccessibility());
             Assert.Equal(WebExceptionStatus.ConnectFailure, refused.Status);
             Assert.Contains("unaccessible", refused.Message);
 

@@ -64,10 +64,7 @@ namespace QuadClient.Tests.Quads
         [Fact]
         public void CameraPictureIsFetchedWithTheCredentialsOfItsUrl()
         {
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            int port = Repo.FreePort();
             using (HttpListener camera = new HttpListener())
             {
                 camera.Prefixes.Add("http://127.0.0.1:" + port + "/");

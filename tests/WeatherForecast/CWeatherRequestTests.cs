@@ -18,13 +18,8 @@ namespace QuadClient.Tests.WeatherForecast
 
         public CWeatherRequestTests()
         {
-            string dir = System.AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "QuadClient.sln"))) dir = Path.GetDirectoryName(dir);
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            server = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/wetter.xml";
-            free.Stop();
-            portal = WeatherPortalStandIn.CPortal.start(server, Path.Combine(dir, "samples", "weatherportal", "data.xml"));
+            server = "http://127.0.0.1:" + Repo.FreePort() + "/wetter.xml";
+            portal = WeatherPortalStandIn.CPortal.start(server, Repo.Sample("weatherportal/data.xml"));
         }
 
         public void Dispose()

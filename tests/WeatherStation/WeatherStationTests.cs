@@ -13,7 +13,6 @@ namespace QuadClient.Tests.WeatherStation
     // CQuadWeatherStation itself is WPF (does not load under Mono); its data classes are read here as it reads them.
     public class WeatherStationTests
     {
-        static readonly string Samples = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../samples/");
 
         // the quad's onProjectData: each <station_item> becomes a CStationItemContent
         static List<CStationItemContent> Stations(XmlReader xml)
@@ -31,7 +30,7 @@ namespace QuadClient.Tests.WeatherStation
         [Fact]
         public void ReadsTheStationsConfigPluginWrote()
         {
-            List<CStationItemContent> stations = Stations(XmlReader.Create(Samples + "quadconfig/plugins/1-2_507.xml"));
+            List<CStationItemContent> stations = Stations(XmlReader.Create(Repo.Sample("quadconfig/plugins/1-2_507.xml")));
             Assert.Equal(new[] { "Aussen", "Wind", "Regen", "Luftdruck", "Helligkeit", "Temperatur", "Feuchte" },
                 stations.ConvertAll(s => s.Caption));
             CStationItemContent wind = stations[1];
@@ -83,7 +82,7 @@ namespace QuadClient.Tests.WeatherStation
         [Fact]
         public void ReadsTheTileDesignPerValueCount()
         {
-            XmlReader xml = XmlReader.Create(Samples + "plugins/weatherstation/design_1/design.xml");
+            XmlReader xml = XmlReader.Create(Repo.Sample("plugins/weatherstation/design_1/design.xml"));
             xml.ReadToFollowing("station_item");
             CStationItemData data = new CStationItemData(xml);
             Assert.Equal("1-2_tile.xaml", data.Background._icon);
