@@ -107,6 +107,15 @@ namespace QuadClient.Tests.Converter
 			Assert.Equal("prileto_quad_ajax.dll", cls.GetAttribute("assembly"));
 			Assert.Equal("prileto_quad_ajax.CQuadAjax", cls.GetAttribute("class"));
 			Assert.Equal("0-9_design.xml", cls.GetAttribute("design"));
+			// icons: the client (CHomeServer.startPlugins) queues them only for a class with an "icons" attribute
+			XmlElement station = (XmlElement)Load(quad, "client/quad_plugin.xml").SelectSingleNode("/root/classes/plugin_class[@id='1-2']");
+			Assert.Equal("Common", station.GetAttribute("iconSource"));
+			Assert.Equal("1-2_icons.xaml.zip", station.GetAttribute("icons"));
+			Assert.True(File.Exists(Path.Combine(quad, "plugins/design_0/icons/1-2_icons.xaml.zip")));
+			XmlElement email = (XmlElement)Load(quad, "client/quad_plugin.xml").SelectSingleNode("/root/classes/plugin_class[@id='1-1']");
+			Assert.Equal("Design", email.GetAttribute("iconSource"));
+			Assert.Equal("1-1_icons.zip", email.GetAttribute("icons"));
+			Assert.True(File.Exists(Path.Combine(quad, "plugins/design_1/icons/1-1_icons.zip")));
 			XmlElement inst = (XmlElement)Load(quad, "client/quad_plugin.xml").SelectSingleNode("/root/instances/plugin_instance");
 			Assert.Equal("0-9_500.xml", inst.GetAttribute("project"));
 			Assert.Equal("1", inst.GetAttribute("group"));

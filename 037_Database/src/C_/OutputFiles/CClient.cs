@@ -296,6 +296,7 @@ namespace Quadconverter.OutputFiles
 						}
 					}
 					if (p.hasIcons_zip) attrs(xml, "icons", p.id + "_icons.zip");
+					else if (p.IconSource == CPlugin.GraphicsSource.Common) attrs(xml, "icons", p.id + "_" + CReader.XamlCommonIconsArchive); // the client queues icons only with this attribute
 					if (File.Exists(Path.Combine(p.path, "language.xml"))) attrs(xml, "language", p.id + "_language.xml");
 					xml.WriteEndElement();
 				}
