@@ -108,6 +108,7 @@ namespace ConfigHost
 
         /// <summary>
         /// The bundle plug-in as the program drives it: Init with the open project's objects, AddObject per &lt;add object&gt;,
+        /// Manage or Purge per &lt;manage/&gt; or &lt;purge/&gt; where they stand among the adds,
         /// WriteBundle to &lt;project&gt;/&lt;file&gt;; then the target project is opened and the bundle imported into it. The
         /// import's dialog is confirmed as shown (its OK button), as a user accepting the proposed mapping.
         /// </summary>
@@ -118,8 +119,13 @@ namespace ConfigHost
             IBundlePlugin bundle = (IBundlePlugin)Activator.CreateInstance(type);
             CHsProject source = CHsProject.Open(_project);
             Console.WriteLine("==== " + type.FullName + ": " + bundle.Init(source.Items, _lang));
-            foreach (XmlElement add in _el.SelectNodes("add"))
-                bundle.AddObject(source.GetItem(int.Parse(add.GetAttribute("object"))), add.GetAttribute("up") == "true", add.GetAttribute("down") != "false");
+            foreach (XmlElement add in _el.SelectNodes("add|manage|purge"))
+                if (add.Name == "manage")
+                    bundle.Manage();    // the program's menu commands: their dialogs wait for the user
+                else if (add.Name == "purge")
+                    bundle.Purge();
+                else
+                    bundle.AddObject(source.GetItem(int.Parse(add.GetAttribute("object"))), add.GetAttribute("up") == "true", add.GetAttribute("down") != "false");
             string file = Path.Combine(_project, _el.GetAttribute("file"));
             bundle.WriteBundle(_el.GetAttribute("name"), file);
 

@@ -45,6 +45,61 @@ namespace QuadClient.Tests.Bundle
         }
 
         [Fact]
+        public void ManageRemovesAndRenamesCollectedObjectsAndPurgeAnsweredYesDropsWhatCameBefore()
+        {
+            XmlDocument managed = RunManageSession(manage =>
+            {
+                ListView list = manage.Controls.OfType<ListView>().Single();
+                Control[] bottom = manage.Controls.OfType<FlowLayoutPanel>().Single().Controls.Cast<Control>().ToArray();
+                Assert.Equal(new[] { "400", "100", "200", "10" }, list.Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text));
+                list.Items.Cast<ListViewItem>().Single(i => i.SubItems[1].Text == "10").Selected = true;
+                ((Button)bottom[3]).PerformClick();
+                list.Items.Cast<ListViewItem>().Single(i => i.SubItems[1].Text == "200").Selected = true;
+                ((ComboBox)bottom[0]).SelectedItem = "caption";
+                bottom[1].Text = "Wohnzimmer";
+                ((Button)bottom[2]).PerformClick();
+            }, "No");
+            Assert.Equal("Wohnzimmer", managed.SelectSingleNode("//room[@id='200']/@caption").Value);
+            Assert.Null(managed.SelectSingleNode("//devices/device"));
+            Assert.NotNull(managed.SelectSingleNode("//menu[@id='401']"));
+
+            XmlDocument purged = RunManageSession(manage => { }, "Yes");
+            Assert.Equal(new[] { "401" }, purged.SelectNodes("//menu|//floor|//room|//device").Cast<XmlElement>().Select(x => x.GetAttribute("id")));
+        }
+
+        /// <summary> Runs sample/bundle_manage.xml: edits in FormManage, closes it, answers the purge question; returns the bundle written. </summary>
+        static XmlDocument RunManageSession(Action<Form> _edit, string _purgeAnswer)
+        {
+            string source = Repo.ProjectCopy(), target = Repo.ProjectCopy(), session = Path.Combine(source, "bundle_manage.xml");
+            XmlDocument s = new XmlDocument();
+            s.Load(Path.Combine(Repo.Root, "examples/ConfigHost/sample/bundle_manage.xml"));
+            ((XmlElement)s.SelectSingleNode("//bundle")).SetAttribute("assembly", typeof(CExport).Assembly.Location);
+            s.Save(session);
+            Timer t = new Timer() { Interval = 200 };
+            t.Tick += (o, a) =>
+            {
+                Form f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Modal);
+                if (f is FormManage)
+                {
+                    _edit(f);
+                    ((Button)f.AcceptButton).PerformClick();
+                }
+                else if (f != null && f.Text == "Bundle leeren")
+                {
+                    f.Controls.OfType<Button>().Single(b => b.Text == _purgeAnswer).PerformClick();
+                    t.Stop();
+                }
+            };
+            t.Start();
+            Assert.Equal(0, ConfigHost.Program.Main(new[] { session, source, target }));
+            t.Stop();
+            XmlDocument bundle = new XmlDocument();
+            using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(Path.Combine(source, "wohnzimmer.qclib")))
+                bundle.Load(zip.GetInputStream(zip.GetEntry("bundle.xml")));
+            return bundle;
+        }
+
+        [Fact]
         public void RoomDevicePullsItsDeviceAndACopyOfEachFunctionHoldingItAndCanBeRemoved()
         {
             CHsProject p = CHsProject.Open(Repo.ProjectCopy(s => s.Replace("</project>", "<functions><function id='300' caption='Lights'>"
