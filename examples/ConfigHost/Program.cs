@@ -119,13 +119,13 @@ namespace ConfigHost
             IBundlePlugin bundle = (IBundlePlugin)Activator.CreateInstance(type);
             CHsProject source = CHsProject.Open(_project);
             Console.WriteLine("==== " + type.FullName + ": " + bundle.Init(source.Items, _lang));
-            foreach (XmlElement add in _el.SelectNodes("add|manage|purge"))
-                if (add.Name == "manage")
+            foreach (XmlElement step in _el.SelectNodes("add|manage|purge"))
+                if (step.Name == "manage")
                     bundle.Manage();    // the program's menu commands: their dialogs wait for the user
-                else if (add.Name == "purge")
+                else if (step.Name == "purge")
                     bundle.Purge();
                 else
-                    bundle.AddObject(source.GetItem(int.Parse(add.GetAttribute("object"))), add.GetAttribute("up") == "true", add.GetAttribute("down") != "false");
+                    bundle.AddObject(source.GetItem(int.Parse(step.GetAttribute("object"))), step.GetAttribute("up") == "true", step.GetAttribute("down") != "false");
             string file = Path.Combine(_project, _el.GetAttribute("file"));
             bundle.WriteBundle(_el.GetAttribute("name"), file);
 

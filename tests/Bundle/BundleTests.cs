@@ -21,11 +21,7 @@ namespace QuadClient.Tests.Bundle
         [Fact]
         public void ExampleExportsMenusWithWhatTheyOpenAndImportsThemRenumbered()
         {
-            string source = Repo.ProjectCopy(), target = Repo.ProjectCopy(), session = Path.Combine(source, "bundle.xml");
-            XmlDocument s = new XmlDocument();
-            s.Load(Path.Combine(Repo.Root, "examples/ConfigHost/sample/bundle.xml"));
-            ((XmlElement)s.SelectSingleNode("//bundle")).SetAttribute("assembly", typeof(CExport).Assembly.Location);
-            s.Save(session);
+            string source = Repo.ProjectCopy(), target = Repo.ProjectCopy(), session = SampleSession("bundle.xml", source);
 
             Assert.Equal(0, ConfigHost.Program.Main(new[] { session, source, target }));
             XmlDocument p = new XmlDocument();
@@ -67,14 +63,21 @@ namespace QuadClient.Tests.Bundle
             Assert.Equal(new[] { "401" }, purged.SelectNodes("//menu|//floor|//room|//device").Cast<XmlElement>().Select(x => x.GetAttribute("id")));
         }
 
+        /// <summary> A copy of the example's sample session in the project copy, its bundle assembly the one the tests load. </summary>
+        static string SampleSession(string _name, string _source)
+        {
+            string session = Path.Combine(_source, _name);
+            XmlDocument s = new XmlDocument();
+            s.Load(Path.Combine(Repo.Root, "examples/ConfigHost/sample", _name));
+            ((XmlElement)s.SelectSingleNode("//bundle")).SetAttribute("assembly", typeof(CExport).Assembly.Location);
+            s.Save(session);
+            return session;
+        }
+
         /// <summary> Runs sample/bundle_manage.xml: edits in FormManage, closes it, answers the purge question; returns the bundle written. </summary>
         static XmlDocument RunManageSession(Action<Form> _edit, string _purgeAnswer)
         {
-            string source = Repo.ProjectCopy(), target = Repo.ProjectCopy(), session = Path.Combine(source, "bundle_manage.xml");
-            XmlDocument s = new XmlDocument();
-            s.Load(Path.Combine(Repo.Root, "examples/ConfigHost/sample/bundle_manage.xml"));
-            ((XmlElement)s.SelectSingleNode("//bundle")).SetAttribute("assembly", typeof(CExport).Assembly.Location);
-            s.Save(session);
+            string source = Repo.ProjectCopy(), target = Repo.ProjectCopy(), session = SampleSession("bundle_manage.xml", source);
             Timer t = new Timer() { Interval = 200 };
             t.Tick += (o, a) =>
             {
