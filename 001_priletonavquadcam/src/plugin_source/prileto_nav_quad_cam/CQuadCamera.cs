@@ -77,9 +77,10 @@ namespace prileto_quad_cam
 
             if (this.camTimer != null)
             {
+                bool acquired = false;
                 try
                 {
-                    this.mutex.WaitOne(minTimeout);
+                    acquired = this.mutex.WaitOne(minTimeout);
                     this.camTimer.Elapsed -= this.timerEventHandler;
                     this.camTimer.Stop();
                     this.camTimer.Close();
@@ -91,7 +92,10 @@ namespace prileto_quad_cam
                 }
                 finally
                 {
-                    this.mutex.ReleaseMutex();
+                    if (acquired)
+                    {
+                        this.mutex.ReleaseMutex();
+                    }
                     this.mutex.Close();
                     this.camTimer = null;
                 }
