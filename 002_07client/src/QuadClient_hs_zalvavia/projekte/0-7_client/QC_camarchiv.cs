@@ -530,10 +530,10 @@ namespace prileto_quad_camarchiv
                         Int32.Parse(xDate.Substring(12, 2)));
                     cmdBtnList[2]._text = xDt.ToString(myDateString) + " " + xDt.ToString(myTimeString);
                     if (myHint != null) myHint._text = (aktArchPic + 1).ToString() + " / " + camList[aktCamImage].myPicList.Length.ToString();
-                    cmdBtnList[0]._active = aktArchPic != 0;
-                    cmdBtnList[1]._active = aktArchPic != 0;
-                    cmdBtnList[3]._active = aktArchPic != camList[aktCamImage].myDateList.Length - 1;
-                    cmdBtnList[4]._active = aktArchPic != camList[aktCamImage].myDateList.Length - 1;
+                    if (cmdBtnList[0] != null) cmdBtnList[0]._active = aktArchPic != 0;
+                    if (cmdBtnList[1] != null) cmdBtnList[1]._active = aktArchPic != 0;
+                    if (cmdBtnList[3] != null) cmdBtnList[3]._active = aktArchPic != camList[aktCamImage].myDateList.Length - 1;
+                    if (cmdBtnList[4] != null) cmdBtnList[4]._active = aktArchPic != camList[aktCamImage].myDateList.Length - 1;
                 }
 
                 Uri xUri = CQuadEnvironment._item.buildCamArchivPicUrl(camList[aktCamImage].myArchID, camList[aktCamImage].myPicList[aktArchPic]);
