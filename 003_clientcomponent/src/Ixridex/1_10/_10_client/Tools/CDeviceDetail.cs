@@ -185,6 +185,8 @@ namespace prileto_quad_miele
 
 				iconAction1.ClearContent();
 				iconAction2.ClearContent();
+				action1 = null;
+				action2 = null;
 				int index = 1;
 				foreach (DeviceAction action in Detail.Actions)
 				{
