@@ -58,14 +58,26 @@ namespace Selsatia.QuadClient.Plugins.Miele.Net
          if (this.Type == null)
             return other.Type == null;
 
+         if (this.Type != other.Type || this.ID != other.ID)
+            return false;
+
          if (this.Type == other.Type && this.ID == other.ID && this.Action == null)
             return other.Action == null;
+
+         if (this.Action != other.Action)
+            return false;
 
          if (this.Action == other.Action && this.Property == null)
             return other.Property == null;
 
+         if (this.Property != other.Property || this.Value != other.Value)
+            return false;
+
          if (this.Property == other.Property && this.Value == other.Value && this.Group == null)
             return other.Group == null;
+
+         if (this.Group != other.Group)
+            return false;
 
          if (this.Group == other.Group && this.Attribute == null)
             return other.Attribute == null;
@@ -82,13 +94,7 @@ namespace Selsatia.QuadClient.Plugins.Miele.Net
 
       public override int GetHashCode()
       {
-         return (this.Type != null ? this.Type.GetHashCode() : 0) ^
-                this.ID ^
-                (this.Action != null ? this.Action.GetHashCode() : 0) ^
-                (this.Property != null ? this.Property.GetHashCode() : 0) ^
-                this.Value.GetHashCode() ^
-                (this.Group != null ? this.Group.GetHashCode() : 0) ^
-                (this.Attribute != null ? this.Attribute.GetHashCode() : 0);
+         return this.Type != null ? this.Type.GetHashCode() ^ this.ID : 0;
       }
 
       #endregion
