@@ -272,7 +272,7 @@ namespace obraNia.UI
 
         private void MarkAsRead()
         {
-            int code = !string.IsNullOrEmpty(Item.Id) ? Item.Id.GetHashCode() : Item.Title.Text.GetHashCode();
+            int code = !string.IsNullOrEmpty(Item.Id) ? Item.Id.GetHashCode() : (Item.Title != null ? Item.Title.Text : string.Empty).GetHashCode();
             channel.ReadItems[code] = Item.PublishDate;
         }
 
