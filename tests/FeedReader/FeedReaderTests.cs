@@ -110,6 +110,7 @@ namespace QuadClient.Tests.FeedReader
         [InlineData(FeedExtensions.ConsolidationLevel._0, "<b>A &amp;</b>  B", "<b>A &amp;</b> B")]
         [InlineData(FeedExtensions.ConsolidationLevel.Standard, "<b>A &amp;</b>\n\tB", "A & B")]
         [InlineData(FeedExtensions.ConsolidationLevel.Rigorous, "A <i>x</i> B", "A B")]
+        [InlineData(FeedExtensions.ConsolidationLevel.Rigorous, "A <i>x</i> B <i>y</i> C", "A B C")]
         public void PlainTextDecodesAndStripsPerLevel(FeedExtensions.ConsolidationLevel level, string text, string plain)
         {
             Assert.Equal(plain, text.PlainText(level));

@@ -13,7 +13,7 @@ namespace obraNia.Feed.Extension
         private const string carriageReturnPattern  = @"[\r\u000D]+";
         private const string controlsPattern        = @"[\n\t\u2028\u0009]+";
         private const string tagsPattern            = @"<[/]?\w+[^>]*?>";
-        private const string tagsContentPattern     = @"<[/]?(\w+)\s*\w*[^>]*?>(.*</\1>)*"; // (tag (.content) /tag) escape result
+        private const string tagsContentPattern     = @"<[/]?(\w+)\s*\w*[^>]*?>(.*?</\1>)?"; // (tag (.content) /tag) escape result
         private const string spacesPattern          = @"[ ]{2,}";
 
         #endregion
