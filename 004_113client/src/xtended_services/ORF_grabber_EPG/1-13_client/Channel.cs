@@ -147,14 +147,14 @@ namespace obraNia
         public List<CListeDataItem> GetItems()
         {
             List<CListeDataItem> result = new List<CListeDataItem>(itemsCapacity);
-            if (feed.Items != null)
+            if (feed != null && feed.Items != null)
                 foreach (SyndicationItem item in feed.Items)
                 {
                     CListeDataItem cItem = new CListeDataItem();
                     cItem.myText1 = item.PublishDate.DateTime.ToString();
                     cItem.myText2 = item.Title.PlainText();
 
-                    int ident = !string.IsNullOrEmpty(item.Id) ? item.Id.GetHashCode() : item.Title.Text.GetHashCode();
+                    int ident = !string.IsNullOrEmpty(item.Id) ? item.Id.GetHashCode() : (item.Title != null ? item.Title.Text : string.Empty).GetHashCode();
                     cItem.myIcon = ReadItems.ContainsKey(ident) ? ReadIcon : icon;
                     result.Add(cItem);
                 }
