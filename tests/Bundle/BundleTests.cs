@@ -119,6 +119,19 @@ namespace QuadClient.Tests.Bundle
         }
 
         [Fact]
+        public void RoomDeviceWhoseDeviceIsGoneBringsTheRoomAlone()
+        {
+            CHsProject p = CHsProject.Open(Repo.ProjectCopy(s => s.Replace("deviceid=\"10\"", "deviceid=\"99\"").Replace("</project>",
+                "<functions><function id='300' caption='Lights'><functiondevice id='301' deviceid='10' caption='Light'/></function></functions></project>")));
+            CExport e = new CExport();
+            e.Init(p.Items);
+            e.AddObject(p.GetItem(200));
+
+            Assert.True(e.bib["rooms"].ContainsKey(200));
+            Assert.False(e.bib.ContainsKey("devices"));
+        }
+
+        [Fact]
         public void CancelInTheImportDialogLeavesTheProjectAsItWas()
         {
             string source = Repo.ProjectCopy(), target = Repo.ProjectCopy(), bundle = Path.Combine(source, "b.qclib");

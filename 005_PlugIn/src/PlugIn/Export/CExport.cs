@@ -245,7 +245,7 @@ namespace de.welvavia.bundle_plugin
 			}
 			// IB Funktionsinstanzen mit allen Childs müssen mit übergebenen werden
 			// Funktions-Instanzen müssen "hoch" kopiert werden.
-			if ((el != null && up != false) || el.ItemType == GRP_FUNCTION_DEVICE) {
+			if (el != null && (up != false || el.ItemType == GRP_FUNCTION_DEVICE)) {
 				resolveUp(el);
 			}
 			// ist die Instanz von einer roomdevice oder geht der down-Parameter auf true
@@ -260,7 +260,9 @@ namespace de.welvavia.bundle_plugin
 				}
 			}
 			// zeige Meldung über Hinzufügung der Instanz
-			CLog.Msg.Log(((CMetaObject)obj).ToString() + " " + CTranslate.Instance.Translate("#bundle_added", null));
+			if (el != null) {
+				CLog.Msg.Log(((CMetaObject)obj).ToString() + " " + CTranslate.Instance.Translate("#bundle_added", null));
+			}
 			return id;
 		}
 	
@@ -287,7 +289,7 @@ namespace de.welvavia.bundle_plugin
 				// jetzt wird erstmal analysiert, welche FD an diesem Device hängen
 				// hole alle FunctionDevices
 				int FD_ID = GRP_FUNCTION_DEVICE;
-				if (_items.ContainsKey(FD_ID)) {
+				if (ref_device != null && _items.ContainsKey(FD_ID)) {
 					foreach (CMetaObject child in _items[FD_ID]) {
 						CQuadFunctionDevice cfd = (CQuadFunctionDevice)child;
 						if (cfd.Device.GetID() == ref_device.ID) {
