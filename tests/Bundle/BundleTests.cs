@@ -41,6 +41,29 @@ namespace QuadClient.Tests.Bundle
         }
 
         [Fact]
+        public void ImportLinksEachMenuToItsOwnPluginWhenANewIdIsAnotherBundledPluginsOldId()
+        {
+            // the source's plug-ins are 524 and 525; the target (mid 517) gives the first one the id 525
+            string source = Repo.ProjectCopy(s => s.Replace("\"500\"", "\"524\"").Replace("\"501\"", "\"525\"")), target = Repo.ProjectCopy();
+            File.Move(Path.Combine(source, "quadconfig/plugins/0-9_500.xml"), Path.Combine(source, "quadconfig/plugins/0-9_524.xml"));
+            File.Move(Path.Combine(source, "quadconfig/plugins/0-2_501.xml"), Path.Combine(source, "quadconfig/plugins/0-2_525.xml"));
+            string session = SampleSession("bundle.xml", source);
+            XmlDocument s = new XmlDocument();
+            s.Load(session);
+            ((XmlElement)s.SelectSingleNode("//bundle").AppendChild(s.CreateElement("add"))).SetAttribute("object", "402");
+            s.Save(session);
+
+            Assert.Equal(0, ConfigHost.Program.Main(new[] { session, source, target }));
+            XmlDocument p = new XmlDocument();
+            p.Load(Path.Combine(target, "quadconfig/project.xml"));
+            foreach (string[] menu in new[] { new[] { "Web page", "0-9" }, new[] { "Cameras", "0-2" } })
+            {
+                string plugin = p.SelectSingleNode("//menu[@caption='" + menu[0] + "' and @id>517]/@plugin1").Value;
+                Assert.Equal(menu[1], ((XmlElement)p.SelectSingleNode("//plugin[@id='" + plugin + "']")).GetAttribute("parent"));
+            }
+        }
+
+        [Fact]
         public void ManageRemovesAndRenamesCollectedObjectsAndPurgeAnsweredYesDropsWhatCameBefore()
         {
             XmlDocument managed = RunManageSession(manage =>

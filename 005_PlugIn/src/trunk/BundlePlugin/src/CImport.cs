@@ -241,6 +241,7 @@ namespace de.welvavia.bundle_plugin
 		private XmlNodeList updateRooms() {
 			XmlNode _xn = _bundle.DocumentElement;
 			XmlNodeList rooms = _bundle.GetElementsByTagName("room");
+			HashSet<XmlNode> _done = new HashSet<XmlNode>();
 			foreach (XmlNode room in rooms) {
 				String nid = newId().ToString();
 				String oid = ((XmlElement)room).GetAttribute("id");
@@ -248,7 +249,8 @@ namespace de.welvavia.bundle_plugin
 
 				XmlNodeList nodelist = _xn.SelectNodes("//*[@room = '" + oid + "']");
 				foreach (XmlNode node in nodelist) {
-					((XmlElement)node).SetAttribute("room", nid);
+					if (_done.Add(node))
+						((XmlElement)node).SetAttribute("room", nid);
 				}
 
 				String floorid = ((XmlElement)room).GetAttribute("floorid");
@@ -282,6 +284,8 @@ namespace de.welvavia.bundle_plugin
 		private XmlNodeList updateFloors() {
 			XmlNode _xn = _bundle.DocumentElement;
 			XmlNodeList floors = _bundle.GetElementsByTagName("floor");
+			HashSet<XmlNode> _doneFloorid = new HashSet<XmlNode>();
+			HashSet<XmlNode> _doneFloor = new HashSet<XmlNode>();
 			foreach (XmlNode floor in floors) {
 				string _nId = newId().ToString();
 				string _oId = ((XmlElement)floor).GetAttribute("id");
@@ -289,11 +293,13 @@ namespace de.welvavia.bundle_plugin
 
 				XmlNodeList _nl = _xn.SelectNodes("//*[@floorid = '" + _oId + "']");
 				foreach (XmlNode _n in _nl) {
+					if (_doneFloorid.Add(_n))
 						((XmlElement)_n).SetAttribute("floorid", _nId);
 				}
 				_nl = _xn.SelectNodes("//*[@floor = '" + _oId + "']");
 				foreach (XmlNode _n in _nl) {
-					((XmlElement)_n).SetAttribute("floor", _nId);
+					if (_doneFloor.Add(_n))
+						((XmlElement)_n).SetAttribute("floor", _nId);
 				}
 
 				String _loc = ((XmlElement)floor).GetAttribute("floorid");
@@ -311,13 +317,15 @@ namespace de.welvavia.bundle_plugin
 		private XmlNodeList updateDevices() {
 			XmlNode _xn = _bundle.DocumentElement;
 			XmlNodeList devices = _bundle.GetElementsByTagName("device");
+			HashSet<XmlNode> _done = new HashSet<XmlNode>();
 			foreach (XmlNode device in devices) {
 				string _nId = newId().ToString();
 				String _oId = ((XmlElement)device).GetAttribute("id");
 				((XmlElement)device).SetAttribute("id", _nId);
 				XmlNodeList _nl = _xn.SelectNodes("//*[@deviceid = '" + _oId + "']");
 				foreach (XmlNode _n in _nl) {
-					((XmlElement)_n).SetAttribute("deviceid", _nId);
+					if (_done.Add(_n))
+						((XmlElement)_n).SetAttribute("deviceid", _nId);
 				}
 			}
 			return devices;
@@ -334,6 +342,7 @@ namespace de.welvavia.bundle_plugin
 		private XmlNodeList updateFunctions() {
 			XmlNode _xn = _bundle.DocumentElement;
 			XmlNodeList functions = _bundle.GetElementsByTagName("function");
+			HashSet<XmlNode> _done = new HashSet<XmlNode>();
 			foreach (XmlNode function in functions) {
 				String nid = newId().ToString();
 				String oid = ((XmlElement)function).GetAttribute("id");
@@ -341,7 +350,8 @@ namespace de.welvavia.bundle_plugin
 
 				XmlNodeList nodelist = _xn.SelectNodes("//*[@function = '" + oid + "']");
 				foreach (XmlNode node in nodelist) {
-					((XmlElement)node).SetAttribute("function", nid);
+					if (_done.Add(node))
+						((XmlElement)node).SetAttribute("function", nid);
 				}
 
 				foreach (XmlNode _f in function.ChildNodes) {
@@ -354,18 +364,22 @@ namespace de.welvavia.bundle_plugin
 		private XmlNodeList updatePlugins() {
 			XmlNode _xn = _bundle.DocumentElement;
 			XmlNodeList plugins = _bundle.GetElementsByTagName("plugin");
+			HashSet<XmlNode> _done1 = new HashSet<XmlNode>();
+			HashSet<XmlNode> _done2 = new HashSet<XmlNode>();
 			foreach (XmlNode plugin in plugins) {
 				String nid = newId().ToString();
 				String oid = ((XmlElement)plugin).GetAttribute("id");
 
 				XmlNodeList _xl = _xn.SelectNodes("//*[@plugin1 = '" + oid + "']");
 				foreach (XmlNode _x in _xl) {
-					((XmlElement)_x).SetAttribute("plugin1", nid);
+					if (_done1.Add(_x))
+						((XmlElement)_x).SetAttribute("plugin1", nid);
 				}
 
 				_xl = _xn.SelectNodes("//*[@plugin2 = '" + oid + "']");
 				foreach (XmlNode _x in _xl) {
-					((XmlElement)_x).SetAttribute("plugin2", nid);
+					if (_done2.Add(_x))
+						((XmlElement)_x).SetAttribute("plugin2", nid);
 				}
 
 				((XmlElement)plugin).SetAttribute("id", nid);
