@@ -459,19 +459,19 @@ namespace prileto_quad_energy
             if (fldBasePriceData != null)
             {
                 fldBasePrice = myInputList.createInputField(fldBasePriceData);
-                fldBasePrice._value = myBaseCharge.ToString("0.00");
+                fldBasePrice._value = myBaseCharge.ToString("0.00", CQuadEnergyGraphics.CultureInfo);
             }
 
             if (fldPricePerUnitData != null)
             {
                 fldPricePerUnit = myInputList.createInputField(fldPricePerUnitData);
-                fldPricePerUnit._value = myPricePerUnit.ToString("0.000");
+                fldPricePerUnit._value = myPricePerUnit.ToString("0.000", CQuadEnergyGraphics.CultureInfo);
             }
 
             if (fldTaxData != null)
             {
                 fldTax = myInputList.createInputField(fldTaxData);
-                fldTax._value = myTax.ToString("0.0");
+                fldTax._value = myTax.ToString("0.0", CQuadEnergyGraphics.CultureInfo);
             }
 
             if (clickModeData != null)
@@ -576,7 +576,7 @@ namespace prileto_quad_energy
             if (fldNextBaseData != null)
             {
                 fldNextBase = myInputList.createInputField(fldNextBaseData);
-                fldNextBase._value = myNextBaseCharge.ToString("0.00");
+                fldNextBase._value = myNextBaseCharge.ToString("0.00", CQuadEnergyGraphics.CultureInfo);
             }
 
             if (fldNextPPUDateData != null)
@@ -595,7 +595,7 @@ namespace prileto_quad_energy
             if (fldNextPPUData != null)
             {
                 fldNextPPU = myInputList.createInputField(fldNextPPUData);
-                fldNextPPU._value = myNextPricePerUnit.ToString("0.000");
+                fldNextPPU._value = myNextPricePerUnit.ToString("0.000", CQuadEnergyGraphics.CultureInfo);
             }
 
             if (fldNextTaxDateData != null)
@@ -614,7 +614,7 @@ namespace prileto_quad_energy
             if (fldNextTaxData != null)
             {
                 fldNextTax = myInputList.createInputField(fldNextTaxData);
-                fldNextTax._value = myNextTax.ToString("0.0");
+                fldNextTax._value = myNextTax.ToString("0.0", CQuadEnergyGraphics.CultureInfo);
             }
 
             // initial focus:
@@ -720,7 +720,7 @@ namespace prileto_quad_energy
                 if (fldPreviousPriceData != null)
                 {
                     fldPreviousPrice = myInputList.createInputField(fldPreviousPriceData);
-                    fldPreviousPrice._value = myPreviousPrice.ToString("0.00");
+                    fldPreviousPrice._value = myPreviousPrice.ToString("0.00", CQuadEnergyGraphics.CultureInfo);
                 }
 
                 CTastatur._item._focus = fldPreviousPrice;
