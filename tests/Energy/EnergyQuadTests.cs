@@ -201,6 +201,8 @@ namespace QuadClient.Tests.Energy
             Assert.Equal("1-5_red.xaml 1-5_gray.xaml 1-5_gray.xaml red 100 1081 kWh [108%]", light());
             quad.onBroadcast("1-5_W_Consumption", "5000");   // no water sign: nothing changes
             Assert.Equal("1-5_red.xaml 1-5_gray.xaml 1-5_gray.xaml red 100 1081 kWh [108%]", light());
+            quad.onBroadcast("1-5_G_PrevYear", "0");   // a first year: nothing to compare with
+            Assert.Equal("1-5_gray.xaml 1-5_gray.xaml 1-5_gray.xaml green 0 1081 kWh [0%]", light());
         }
     }
 }

@@ -329,9 +329,16 @@ namespace prileto_quad_energy
         public void RefreshDisplay(CEnergyTendencyInfo _info)
         {
             Text2._text = _info.myPrevYear.ToString("0") + " " + _info.myUnit + " [100%]";
-            double prozent = 100.0 / _info.myPrevYear * _info.myConsumption;
+            double prozent = _info.myPrevYear != 0 ? 100.0 / _info.myPrevYear * _info.myConsumption : 0;
 
-            if (prozent < 100 - _info.myLowerThreshold)
+            if (_info.myPrevYear == 0)   // nothing to compare with: all signs gray
+            {
+                SignTopIcon._icon = myData.myGrayIcon;
+                SignMiddleIcon._icon = myData.myGrayIcon;
+                SignBottomIcon._icon = myData.myGrayIcon;
+                Slider.State = SliderState.green;
+            }
+            else if (prozent < 100 - _info.myLowerThreshold)
                 {
                     SetGreen();
                 }
