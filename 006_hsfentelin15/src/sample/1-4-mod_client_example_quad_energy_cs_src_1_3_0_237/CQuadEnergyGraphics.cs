@@ -395,10 +395,13 @@ namespace prileto_quad_energy
         {
             try
             {
-                foreach (CEnergyGraphItem item in myModuleList)
+                myDisplay.Dispatcher.Invoke(new Action(() =>
                 {
-                    UpdateGraph(item, false);
-                }
+                    foreach (CEnergyGraphItem item in myModuleList)
+                    {
+                        UpdateGraph(item, myQuadVisible && item == myModuleList[myAktModule] && item.VisibleFlag);
+                    }
+                }));
             }
             catch (Exception ex)
             {
@@ -690,7 +693,7 @@ namespace prileto_quad_energy
 
             foreach (var module in myModuleList)
             {
-                UpdateGraph(module, true);
+                UpdateGraph(module, myQuadVisible && module == myModuleList[myAktModule] && module.VisibleFlag);
             }
 
             if (myTxtConfig != null && myTxtConfig.IsVisible)
