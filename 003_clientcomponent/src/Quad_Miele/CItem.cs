@@ -186,7 +186,7 @@ namespace prileto_quad_miele
 
             // Using this property to indicate moveable max value range.
             scroller.itemCount = count;
-            scrollBar.calcSize(slots, count);
+            if (scrollBar != null) scrollBar.calcSize(slots, count);
 
             // Set indicated slot to outer property space.
             navigatorPosition = index;
@@ -215,7 +215,7 @@ namespace prileto_quad_miele
         {
             deviceDetail.VisualizeLines(System.Windows.Visibility.Hidden);
             deviceDetail.LoadInformations(slot);
-            scrollBar._pos = slot;
+            if (scrollBar != null) scrollBar._pos = slot;
         }
 
         // Handler to catch device detail changes.

@@ -204,7 +204,7 @@ namespace prileto_quad_miele
 		{
 			VisualizeFrames(System.Windows.Visibility.Hidden);
 			ShowDevices(index);
-			scrollBar._pos = index / columns;
+			if (scrollBar != null) scrollBar._pos = index / columns;
 		}
 		private void OnMulticastReceived(object sender, MieleMessage message)
 		{

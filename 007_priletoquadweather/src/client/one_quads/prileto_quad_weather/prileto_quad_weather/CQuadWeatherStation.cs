@@ -328,7 +328,9 @@ namespace prileto_quad_weather {
         private void onNavigatorChange(int pos) {
             clearStationItems();
             showStationItems(pos);
-            myScrollBar._pos = pos / 2;
+            if (myScrollBar != null) {
+                myScrollBar._pos = pos / 2;
+            }
         }
     }
 }
