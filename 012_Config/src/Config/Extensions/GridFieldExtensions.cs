@@ -15,7 +15,7 @@ namespace de.welvavia.config_framework.UI.Extension
                     return childItem;
                 }
             }
-            return childItem;
+            return null;
         }
     }
 }
