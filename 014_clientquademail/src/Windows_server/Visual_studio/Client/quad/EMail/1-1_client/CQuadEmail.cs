@@ -348,7 +348,7 @@ namespace prileto_quad_email {
         public void onSetConfigState(bool _state) {
             if (_state && frameEmail != null) 
                 ClearFrame();
-            popupPIN.hide();
+            if (popupPIN != null) popupPIN.hide();
             myPinVisible = false;
             myConfigState = _state;
             myAccountVisible = false;
@@ -525,7 +525,7 @@ namespace prileto_quad_email {
         private void CheckPIN_ShowAccount(CEmailAccount _acc) {
             if (_acc.PIN == "") {
                 ShowAccount();
-            } else {
+            } else if (popupPIN != null) {
                 myPinVisible = true;
                 popupPIN.show(_acc.PIN, onCloseCheckPIN);
             }
@@ -691,8 +691,10 @@ namespace prileto_quad_email {
             popupConfig.hide();
             CTastatur._item.hide();
 
-            if (popupConfig.AccountState == 1)
+            if (popupConfig.AccountState == 1) {
+                selectedAccount.Index = myAccountList.myItemList.Count;
                 myAccountList.myItemList.Add(selectedAccount);
+            }
             if (selectedAccount.DeleteFlag == true && !selectedAccount.Lock)
                 myAccountList.myItemList.Remove(selectedAccount);
 
@@ -704,7 +706,7 @@ namespace prileto_quad_email {
         public void onSetupAbort() {
             popupConfig.hide();
             CTastatur._item.hide();
-            popupPIN.hide();
+            if (popupPIN != null) popupPIN.hide();
 
             myPinVisible = false;
             mySetupMode = false;
