@@ -72,6 +72,19 @@ namespace QuadClient.Tests.Email
             return acc;
         }
 
+        [Fact]
+        public void ProjectAccountWithoutPortsGetsTheStandardPortsOfItsProtocolAndSsl()
+        {
+            List<string> ports = new List<string>();
+            foreach (string server in new[] { "protocol=\"POP3\"", "protocol=\"POP3\" ssl=\"true\" smtp_ssl=\"true\"", "protocol=\"IMAP\"", "protocol=\"IMAP\" ssl=\"true\"" })
+            {
+                CEmailAccount acc = new CEmailAccount();
+                acc.onProjectData(Element("<account accountname=\"Home\" server=\"127.0.0.1\" login=\"u\" " + server + "/>"));
+                ports.Add(acc.Port + "/" + acc.SMTPPort);
+            }
+            Assert.Equal(new[] { "110/25", "995/465", "143/25", "993/25" }, ports);
+        }
+
         // One scan as CEmailAccountList runs it (the account locked first); the callbacks it made, in order.
         static string Receive(CEmailAccount _acc)
         {

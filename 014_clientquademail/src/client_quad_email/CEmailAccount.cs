@@ -119,7 +119,16 @@ namespace prileto_quad_email
                 }
                 else
                 {
-                    this.Port = 110;
+                    string sslStr = _xml.GetAttribute("ssl");
+                    bool ssl = sslStr != null ? Boolean.Parse(sslStr) : this.SSL;
+                    if (this.Protocol == ServerProtocolType.POP3)
+                    {
+                        this.Port = ssl ? 995 : 110;
+                    }
+                    else
+                    {
+                        this.Port = ssl ? 993 : 143;
+                    }
                 }
                 str = _xml.GetAttribute("ssl");
                 if (str != null)
@@ -147,7 +156,9 @@ namespace prileto_quad_email
                 }
                 else
                 {
-                    this.SMTPPort = 568;
+                    string smtpSslStr = _xml.GetAttribute("smtp_ssl");
+                    bool smtpSsl = smtpSslStr != null ? Boolean.Parse(smtpSslStr) : this.SMTPSSL;
+                    this.SMTPPort = smtpSsl ? 465 : 25;
                 }
                 str = _xml.GetAttribute("smtp_ssl");
                 if (str != null)
