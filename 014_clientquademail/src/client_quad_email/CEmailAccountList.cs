@@ -38,6 +38,7 @@ namespace prileto_quad_email
         public CEmailAccount GetAccount(int _id)
         {
             int i = -1;
+            lock (this)
             foreach (CEmailAccount item in myItemList)
             {
                 if (!item.DeleteFlag)
@@ -54,6 +55,7 @@ namespace prileto_quad_email
 
         public CEmailAccount GetAccount(string _accountname)
         {
+            lock (this)
             foreach (CEmailAccount item in myItemList)
             {
                 if (item.AccountName == _accountname)
@@ -101,6 +103,7 @@ namespace prileto_quad_email
         {
             try
             {
+                lock (this)
                 for (int i = myItemList.Count - 1; i >= 0; i--)
                 {
                     if (myItemList[i].DeleteFlag)
@@ -202,6 +205,7 @@ namespace prileto_quad_email
                 }
             }
 
+            lock (this)
             for (int j = 0; j < (myItemList.Count + i); j++)
             {
 
