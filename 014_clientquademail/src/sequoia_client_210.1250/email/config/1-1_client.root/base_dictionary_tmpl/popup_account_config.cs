@@ -548,8 +548,9 @@ namespace prileto_quad_email
                 // port
                 if (fldPort != null)
                 {
-                    if (store)
-                        myServerPort = int.Parse(fldPort._value);
+                    int port;
+                    if (store && int.TryParse(fldPort._value, out port))
+                        myServerPort = port;
                     fldPort.clear();
                     fldPort = null;
                 }
@@ -598,16 +599,18 @@ namespace prileto_quad_email
                 }
                 if (fldSMTPSSL != null)
                 {
-                    if (store)
-                        mySMTPSSL = bool.Parse(fldSMTPSSL._value); ;
+                    bool ssl;
+                    if (store && bool.TryParse(fldSMTPSSL._value, out ssl))
+                        mySMTPSSL = ssl;
                     fldSMTPSSL.clear();
                     fldSMTPSSL = null;
                 }
                 // port
                 if (fldSMTPPort != null)
                 {
-                    if (store)
-                        mySMTPPort = int.Parse(fldSMTPPort._value);
+                    int smtpPort;
+                    if (store && int.TryParse(fldSMTPPort._value, out smtpPort))
+                        mySMTPPort = smtpPort;
                     fldSMTPPort.clear();
                     fldSMTPPort = null;
                 }
