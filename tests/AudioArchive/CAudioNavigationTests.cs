@@ -61,6 +61,10 @@ namespace QuadClient.Tests.AudioArchive
             Assert.Equal(0, nav.getTopPos());
             Assert.Equal(0, nav.getArchivLevel());
             Assert.Equal(5, changed);
+
+            File.WriteAllText(Path.Combine(root, "Jazz", "Song.MP3"), "");   // an upper-case extension is a song as well
+            nav.selectPos(0, null);
+            Assert.Equal(new[] { "Song" }, names(nav));
         }
 
         [Fact]

@@ -57,7 +57,7 @@ namespace prileto_quad_audio {
                String songName=_file.Substring(0,pos);
                String songType=_file.Substring(pos+1);
 
-               if(songType=="mp3" || songType=="wma") {
+               if(String.Equals(songType,"mp3",StringComparison.OrdinalIgnoreCase) || String.Equals(songType,"wma",StringComparison.OrdinalIgnoreCase)) {
                   CAudioItem tmpAudio=new CAudioItem(_baseUri,songName,songType,false);
                   return tmpAudio;
                }
