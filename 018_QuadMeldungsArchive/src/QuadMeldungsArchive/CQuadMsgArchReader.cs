@@ -100,7 +100,9 @@ namespace prileto_quad_meldungsarchive
                                 break;
 
                             case "archive":
-                                int.TryParse(_xml.GetAttribute("reload"), out myReloadTime);
+                                int _reload;
+                                if (int.TryParse(_xml.GetAttribute("reload"), out _reload) && (_reload > 0))
+                                    myReloadTime = _reload;
                                 break;
                         }
                     }
