@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -122,6 +123,12 @@ namespace QuadClient.Tests.Config
                 Assert.Equal(EPluginErrorMsgType.Error, Assert.Single(s.Validate()).Type);
             forecast.Set(forecast.SelectNode(), "PortalID", 1, "QC123456");
             Assert.Empty(forecast.Validate());
+
+            CGridFields values = station.SelectChild(station.AddChild());   // a station whose first value has no tag, its second has
+            station.Set(values, "ValueCount", 1, "#2fach");
+            station.Set(values, "Tag1", 2, "9012");
+            List<CPluginErrorItem> errors = new List<CPluginErrorItem>();
+            Assert.False(station.Plugin.Validate(ref errors));
         }
 
         [Fact]

@@ -462,11 +462,11 @@ namespace plugin_Weatherstation
                     {
                         if ((item as CStationItemValue).Visible)
                         {
-                            result = item.CheckName(errors);
+                            result = item.CheckName(errors) && result;
                             var tagItem = item as CTagItem;
                             if (tagItem != null)
                             {
-                                result = tagItem.CheckTag(errors);
+                                result = tagItem.CheckTag(errors) && result;
                             }
                         }
                     }
