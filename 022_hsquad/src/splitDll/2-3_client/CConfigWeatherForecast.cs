@@ -374,37 +374,63 @@ namespace prileto_quad_weatherforecast
         private void OnRequestCountry()
         {
             fldCountry._value = "#1-3_queryProcessing";
-            ThreadPool.QueueUserWorkItem(new WaitCallback(RequestCountry), fldCountryQuery._value);
+            ThreadPool.QueueUserWorkItem(new WaitCallback(RequestCountry), new string[] { fldCountryQuery._value, SearchMethod });
         }
 
         private void OnRequestStation()
         {
             fldStation._value = "#1-3_queryProcessing";
-            ThreadPool.QueueUserWorkItem(new WaitCallback(RequestStation), fldCity._value);
+            ThreadPool.QueueUserWorkItem(new WaitCallback(RequestStation), new string[] { fldCity._value, SearchMethod, countryID });
         }
         private void RequestCountry(object context)
         {
-            if (weatherRequest != null)
+            try
             {
-                countries = weatherRequest.GetCountries(CQuadWeatherForecast.LanguageCode, context as string, SearchMethod, CQuadWeatherForecast.RegistrationCode);
-
-                if (this.IsVisible)
+                CWeatherRequest request = weatherRequest;
+                if (request != null)
                 {
-                    CQuadEnvironment._item.mainCanvas.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, refreshCountryCallback, countries.Count);
+                    string[] args = (string[])context;
+                    CWeatherCountries result = request.GetCountries(CQuadWeatherForecast.LanguageCode, args[0], args[1], CQuadWeatherForecast.RegistrationCode);
+
+                    CQuadEnvironment._item.mainCanvas.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
+                    {
+                        countries = result;
+                        if (this.IsVisible)
+                        {
+                            refreshCountryCallback(result.Count);
+                        }
+                    }));
                 }
+            }
+            catch (Exception e)
+            {
+                CLog.logError(GetType().FullName, e);
             }
         }
 
         private void RequestStation(object context)
         {
-            if (weatherRequest != null)
+            try
             {
-                stations = weatherRequest.GetStations(CQuadWeatherForecast.LanguageCode, countryID, context as string, SearchMethod, CQuadWeatherForecast.RegistrationCode);
-
-                if (this.IsVisible)
+                CWeatherRequest request = weatherRequest;
+                if (request != null)
                 {
-                    CQuadEnvironment._item.mainCanvas.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, refreshStationCallback, stations.Count);
+                    string[] args = (string[])context;
+                    CWeatherStations result = request.GetStations(CQuadWeatherForecast.LanguageCode, args[2], args[0], args[1], CQuadWeatherForecast.RegistrationCode);
+
+                    CQuadEnvironment._item.mainCanvas.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
+                    {
+                        stations = result;
+                        if (this.IsVisible)
+                        {
+                            refreshStationCallback(result.Count);
+                        }
+                    }));
                 }
+            }
+            catch (Exception e)
+            {
+                CLog.logError(GetType().FullName, e);
             }
         }
 
