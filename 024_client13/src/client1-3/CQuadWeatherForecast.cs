@@ -355,7 +355,10 @@ namespace prileto_quad_weatherforecast
 
 		public void show(int pos)
 		{
-			syncEvent = new ManualResetEvent(false);
+			if (syncEvent == null)
+				syncEvent = new ManualResetEvent(false);
+			else
+				syncEvent.Reset();
 			popupConfig = new CConfigWeatherForecast(languageCode);
 
 			try
@@ -398,8 +401,7 @@ namespace prileto_quad_weatherforecast
 			}
 			finally
 			{
-				syncEvent.Close();
-				syncEvent = null;
+				// the event stays open until the plugin is halted
 			}
 		}
 
@@ -429,7 +431,7 @@ namespace prileto_quad_weatherforecast
 					container.Left(0);
 					container.Top(forecastFrameData.Top);
 					container.Width = forecastFrameData.Width;
-					container.Height = forecastFrameData.Height * 3;
+					container.Height = forecastFrameData.Height * forecastDayCount;
 					display.Children.Add(container);
 
 					double top = forecastFrameData.Top;
@@ -437,7 +439,7 @@ namespace prileto_quad_weatherforecast
 					for (var i = 0; i < forecastDayCount; i++)
 					{
 						var frame = new CForecastFrame(forecastFrameData, i);
-						frame.SetValue(Canvas.TopProperty, i * height + top);
+						frame.SetValue(Canvas.TopProperty, i * height);
 						frames.Add(frame);
 						container.Children.Add(frame);
 						frame.run(OnClick);
@@ -577,7 +579,7 @@ namespace prileto_quad_weatherforecast
 		{
 			try
 			{
-				string syncTime = forecast.RequestOkay? forecast.SyncTime.ToString("g") : CTranslate.translate("#connection_failed");
+				string syncTime = (forecast != null && forecast.RequestOkay)? forecast.SyncTime.ToString("g") : CTranslate.translate("#connection_failed");
 
 				int i = index;
 				foreach (CForecastFrame frame in frames)
@@ -587,7 +589,7 @@ namespace prileto_quad_weatherforecast
 					DayForecast day;
 					try
 					{
-						if (forecast.Days.Count > 0)
+						if (forecast != null && forecast.Days.Count > 0)
 						{
 							day = forecast.Days[i];
 							LoadForecastData(frame, day, station + "  "

@@ -460,7 +460,7 @@ namespace prileto_quad_weatherforecast
                     container.Left(0);
                     container.Top(forecastFrameData.Top);
                     container.Width = forecastFrameData.Width;
-                    container.Height = forecastFrameData.Height * 3;
+                    container.Height = forecastFrameData.Height * forecastDayCount;
                     display.Children.Add(container);
 
                     double cellHeight = forecastFrameData.Height;
