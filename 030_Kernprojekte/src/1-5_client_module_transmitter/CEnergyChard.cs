@@ -295,7 +295,11 @@ namespace prileto_quad_energy
             {
                 CEnergieCharge charge = new CEnergieCharge();
 
-                charge.ValidTo = _ri.ChangeBasicCharge.AddMinutes(-1);
+                DateTime validTo = DateTime.MaxValue;
+                if ((_ri.ChangeBasicCharge <= DateTime.Now) && (_ri.ChangeBasicCharge != DateTime.MinValue) && (_ri.ChangeBasicCharge < validTo)) validTo = _ri.ChangeBasicCharge;
+                if ((_ri.ChangePricePerUnit <= DateTime.Now) && (_ri.ChangePricePerUnit != DateTime.MinValue) && (_ri.ChangePricePerUnit < validTo)) validTo = _ri.ChangePricePerUnit;
+                if ((_ri.ChangeTax <= DateTime.Now) && (_ri.ChangeTax != DateTime.MinValue) && (_ri.ChangeTax < validTo)) validTo = _ri.ChangeTax;
+                charge.ValidTo = validTo.AddMinutes(-1);
                 charge.BaseCharge = _ri.BaseCharge;
                 charge.PricePerUnit = _ri.PricePerUnit;
                 charge.Tax = _ri.Tax;
@@ -572,7 +576,7 @@ namespace prileto_quad_energy
                         SolidColorBrush brushForecast = new SolidColorBrush(txtForecast._fontColor);
                         Line lineForecast = new Line();
                         if (pZero < 0) pZero = 0;
-                        lineForecast.X1 = myChartData.myLeft + pZero;
+                        lineForecast.X1 = myChartData.myLeft + pZero * stepX;
                         if (fxZero < 0) fxZero = 1;
                         lineForecast.Y1 = myChartData.myTop + myChartData.myHeight - fxZero * scaleY;
                         lineForecast.X2 = myChartData.myLeft + myChartData.myWidth;

@@ -962,7 +962,7 @@ namespace prileto_quad_energy
                             f0 = 0;
                         }
 
-                        myLine.X1 = myChartData.myLeft + f0;
+                        myLine.X1 = myChartData.myLeft + f0 * wx;
 
                         if(fx0.Equals(Double.NaN) || (fx0 < 0))
                         {
