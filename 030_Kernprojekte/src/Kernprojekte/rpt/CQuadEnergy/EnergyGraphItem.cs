@@ -87,9 +87,9 @@ namespace prileto_quad_energy
                             {
                                 CEnergieCharge charge = new CEnergieCharge();
                                 charge.ValidTo = DateTime.ParseExact(reader.GetAttribute("validto_date"), "M/d/yyyy h:m:s tt", CultureInfo.InvariantCulture);
-                                charge.BaseCharge = float.Parse(reader.GetAttribute("base_charge"));
-                                charge.PricePerUnit = float.Parse(reader.GetAttribute("price_per_unit"));
-                                charge.Tax = float.Parse(reader.GetAttribute("tax"));
+                                charge.BaseCharge = float.Parse(reader.GetAttribute("base_charge"), CultureInfo.InvariantCulture);
+                                charge.PricePerUnit = float.Parse(reader.GetAttribute("price_per_unit"), CultureInfo.InvariantCulture);
+                                charge.Tax = float.Parse(reader.GetAttribute("tax"), CultureInfo.InvariantCulture);
                                 RateInfo.ChargeList.Add(charge);
                                 
                             }
