@@ -386,6 +386,7 @@ namespace dalnetix.UI.Module
 				}
 			}
 
+			if (myAxisY == null) return;
 			myAxisY.lblMaxValue1._text = myMaxValue1.ToString("0");
 			if (_has2Axis)
 			{
