@@ -52,7 +52,9 @@ namespace dalnetix.UI.Module
 				string endName = _xml.Name;
 
 				myName = _xml.GetAttribute("name");
-				int.TryParse(_xml.GetAttribute("timespan"), out myTimeSpan);
+				int parsedTimeSpan;
+				if (int.TryParse(_xml.GetAttribute("timespan"), out parsedTimeSpan))
+					myTimeSpan = parsedTimeSpan;
 				myType = _xml.GetAttribute("type");
 
 				ID = _xml.GetAttribute("id");
