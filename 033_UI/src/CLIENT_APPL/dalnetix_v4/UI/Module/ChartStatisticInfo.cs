@@ -49,7 +49,8 @@ namespace dalnetix.UI.Module
 			_xml.MoveToContent();
 
 			// 変更240No.48対応 int.TryParse
-			int.TryParse(_xml.GetAttribute("count"), out count);
+			int countValue;
+			if (int.TryParse(_xml.GetAttribute("count"), out countValue)) count = countValue;
 			int.TryParse(_xml.GetAttribute("left"), out left);
 			int.TryParse(_xml.GetAttribute("top"), out top);
 			double.TryParse(_xml.GetAttribute("width"), out width);
