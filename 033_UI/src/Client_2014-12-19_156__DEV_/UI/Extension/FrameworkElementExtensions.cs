@@ -163,7 +163,7 @@ namespace dalnetix.UI.Extension
 
 			if (parent != null)
 			{
-				result = parent.GetParent<T>();
+				result = parent.GetExactParent<T>();
 			}
 
 			return result;
