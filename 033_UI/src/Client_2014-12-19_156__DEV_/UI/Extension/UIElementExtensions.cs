@@ -97,7 +97,7 @@ namespace dalnetix.UI.Extension
 			{
 				if (force)
 				{
-					solid = Brushes.Transparent;
+					solid = new SolidColorBrush(Colors.Transparent);
 				}
 			}
 
