@@ -453,7 +453,7 @@ namespace dalnetix.Data
 
         private double CalculateIntensy(double value, double oldValue, double newValue)
         {
-            return (Math.Round((value * newValue) / oldValue));
+            return (oldValue == 0) ? newValue : (Math.Round((value * newValue) / oldValue));
         }
 
         private void SetIntensy(double value)
