@@ -51,6 +51,11 @@ namespace QuadClient.Tests.Framework
 
             tag.Release();
             Assert.Empty(hostTags[12]);
+
+            Tag single = new Tag(13);   // one listener only: it is released at the host as well
+            single.Register(first);
+            single.Release();
+            Assert.Empty(hostTags[13]);
         }
 
         [Fact]

@@ -89,7 +89,7 @@ namespace dalnetix.Data
 
         public void Release()
         {
-            if (actions == null) { action = null; return; }
+            if (actions == null) { if (action != null) _item.releaseTag(ID, action); action = null; return; }
 
             foreach(DelegateOnTagChanged a in actions)
             {
