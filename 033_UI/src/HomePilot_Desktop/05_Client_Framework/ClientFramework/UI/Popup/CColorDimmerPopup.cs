@@ -254,10 +254,13 @@ namespace dalnetix.UI.Popup
             }
             else
             {
-                sliderWhite.Visibility = Visibility.Hidden;
+                if (sliderWhite != null)
+                {
+                    sliderWhite.Visibility = Visibility.Hidden;
+                }
 
-                btnMinusWhite.Visibility = Visibility.Hidden;
-                btnPlusWhite.Visibility = Visibility.Hidden;
+                if (btnMinusWhite != null) btnMinusWhite.Visibility = Visibility.Hidden;
+                if (btnPlusWhite != null) btnPlusWhite.Visibility = Visibility.Hidden;
 
                 if (Int32.TryParse(data.ButtonMinusData.myLeft, out value))
                 { btnMinus.Left = value; }
