@@ -59,7 +59,7 @@ namespace dalnetix.UI.Popup
         public ColorSet(XmlReader xml)
         {
             this.ColorPresets = new List<ColorPreset>();
-            ReadXML(xml, 2.55);
+            ReadXML(xml, 1);
         }
 
         public ColorSet(int id)
@@ -159,6 +159,11 @@ namespace dalnetix.UI.Popup
                 Int32.TryParse(xml.GetAttribute("id"), out ID);
             }
 
+            if (xml.NodeType == XmlNodeType.Element && xml.IsEmptyElement)
+            {
+                return;
+            }
+
             while (xml.Read())
             {
                 if (xml.NodeType == XmlNodeType.EndElement && xml.Name == parent)
@@ -223,7 +228,8 @@ namespace dalnetix.UI.Popup
                 xml.MoveToContent();
                 if (xml.HasAttributes)
                 {
-                    Int32.TryParse(xml.GetAttribute("count"), out count);
+                    int countValue;
+                    if (Int32.TryParse(xml.GetAttribute("count"), out countValue)) count = countValue;
                     String sh = xml.GetAttribute("marker");
                     unused_bg = xml.GetAttribute("unused_bg");
                     unused_bg = System.IO.Path.ChangeExtension(unused_bg, "xaml");
