@@ -108,7 +108,9 @@ namespace dalnetix.UI.Cell
       public void Load(string key, string value)
       {
          if (key != null
-             && value != null)
+             && value != null
+             && this.key != null
+             && this.value != null)
          {
             this.key._text = key;
             this.value._text = value;
