@@ -50,6 +50,11 @@ namespace dalnetix.UI.Components.Control
             // Border
             this.Border = this.CreateComponent<Border>("border");
             this.iconContainer = this.Border.Child as Viewbox;
+            if(this.iconContainer == null && this.Border.Child == null)
+            {
+                this.iconContainer = new Viewbox();
+                this.Border.Child = this.iconContainer;
+            }
 
             // Overlay
             this.Overlay = this.CreateComponent<Border>("overlay");
@@ -124,8 +129,7 @@ namespace dalnetix.UI.Components.Control
                 // create component
                 component = new T();
                 component.Name = name;
-                this.AddLogicalChild(component);
-                this.AddVisualChild(component);
+                this.Children.Add(component);
             }
 
             return component;
