@@ -20,7 +20,7 @@ namespace dalnetix.UI.Util
                     double[] doubles = new double[Math.Max(parts.Length, 4)];
                     for (int i = 0; i < parts.Length; ++i)
                     {
-                        double.TryParse(parts[i], out doubles[i]);
+                        double.TryParse(parts[i], NumberStyles.Float, CultureInfo.InvariantCulture, out doubles[i]);
                         doubles[i] = Math.Abs(doubles[i]);
                     }
                     switch (parts.Length)
