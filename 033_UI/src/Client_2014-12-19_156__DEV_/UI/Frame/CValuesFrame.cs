@@ -85,7 +85,7 @@ namespace	dalnetix.UI.Frame
 		{
 			if(this.configuration != null)
 			{
-				this.LabelCaption._text	= this.configuration.Caption;
+				if(this.LabelCaption != null) this.LabelCaption._text	= this.configuration.Caption;
 				this.Icon._icon			= this.configuration.Icon;
 
 				this.Area.Active		= false;

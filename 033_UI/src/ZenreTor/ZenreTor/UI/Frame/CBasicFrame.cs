@@ -202,7 +202,7 @@ namespace dalnetix.UI.Frame
         /// </summary>
         protected virtual void ApplyConfigurationData()
         {
-            if (configuration != null)
+            if (configuration != null && LabelCaption != null)
             {
                 LabelCaption._text = configuration.Caption;
             }
@@ -222,6 +222,12 @@ namespace dalnetix.UI.Frame
                 {
                     myLabelCaption.clear();
                     myLabelCaption = null;
+                }
+
+                if (DisplayType == DISPLAY_TYPE.dtSingle && myValueString[0] != null)
+                {
+                    myValueString[0].clear();
+                    myValueString[0] = null;
                 }
 
                 CLine.ClearLines(Area, lines);
