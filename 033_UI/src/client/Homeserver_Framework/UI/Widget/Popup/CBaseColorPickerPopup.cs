@@ -254,8 +254,10 @@ namespace dalnetix.UI.Popup
 			{
 				this.rgb = new RGBValue(0.0,0.0,0.0);
 			}
-			this.rgb.CopyColorFromRGB(rgbVal);
-			this.RGB = this.rgb;
+			RGBValue newRgb = new RGBValue(0.0, 0.0, 0.0);
+			newRgb.CopyColorFromRGB(rgbVal);
+			this.rgb.ColorWhite = rgbVal.ColorWhite;   // SetRGB takes the white from this.rgb
+			this.RGB = newRgb;
 
 			if (this.Saturation == 0 && this.Brightness == 0)
 			{
