@@ -251,7 +251,7 @@ namespace dalnetix.UI.Popup
                     {
                         btnOkay = CPopupDesignButton.create(this, data.ButtonOkayData, this, 1);
                     }
-                    else
+                    else if (btnOkay != null)
                     {
                         btnOkay.clear();
                         btnOkay = null;
@@ -283,7 +283,7 @@ namespace dalnetix.UI.Popup
                     {
                         btnCancel = CPopupDesignButton.create(this, data.ButtonCancelData, this, 2);
                     }
-                    else
+                    else if (btnCancel != null)
                     {
                         btnCancel.clear();
                         btnCancel = null;
