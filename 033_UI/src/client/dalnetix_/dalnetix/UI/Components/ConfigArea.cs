@@ -13,6 +13,9 @@ namespace dalnetix.UI.Components
         private BasicButton button;
         private TextBlock caption;
         private string icon;
+        private Action action;
+        private string captionText;
+        private bool captionRowsRemoved;
 
         public ConfigArea()
         {
@@ -23,9 +26,10 @@ namespace dalnetix.UI.Components
         
         public Action Action
         {
-            get { return this.button == null? null : this.button.Action; }
+            get { return this.button == null? this.action : this.button.Action; }
             set
             {
+                this.action = value;
                 if(this.button != null)
                 {
                     this.button.Action = value;
@@ -48,8 +52,15 @@ namespace dalnetix.UI.Components
         }
         public string Caption
         {
-            get { return this.caption.Text; }
-            set { this.caption.Text = value; }
+            get { return this.caption == null ? this.captionText : this.caption.Text; }
+            set
+            {
+                this.captionText = value;
+                if (this.caption != null)
+                {
+                    this.caption.Text = value;
+                }
+            }
         }
         
         protected override void OnInitialized(EventArgs args)
@@ -63,6 +74,14 @@ namespace dalnetix.UI.Components
 
             // Caption
             this.caption = this.CreateComponent<TextBlock>("caption");
+            if (this.captionText != null)
+            {
+                this.caption.Text = this.captionText;
+            }
+            if (this.action != null)
+            {
+                this.button.Action = this.action;
+            }
             
             // if they've already set the icon.. then update it on the button
             if (this.button.Icon == null) {
@@ -73,9 +92,10 @@ namespace dalnetix.UI.Components
         private void OnLoad(Object sender, RoutedEventArgs args)
         {
             // hide caption if necessary
-            if (String.IsNullOrEmpty(this.caption.Text))
+            if (!this.captionRowsRemoved && String.IsNullOrEmpty(this.caption.Text))
             {
                 this.RowDefinitions.RemoveRange(2, 2);
+                this.captionRowsRemoved = true;
             }
         }
         private void OnUnload(Object sender, RoutedEventArgs args) {}
@@ -93,8 +113,7 @@ namespace dalnetix.UI.Components
                 // create component
                 component = new T();
                 component.Name = name;
-                this.AddLogicalChild(component);
-                this.AddVisualChild(component);
+                this.Children.Add(component);
             }
 
             return component;
