@@ -296,6 +296,7 @@ namespace dalnetix.UI.Components
                 this.width = data.Width;
                 this.height = data.Height;
                 this.knobHeight = data.KnobHeight;
+                this.type = (data.Type == 2) ? 2 : 1;   // types 3 and 4 are not implemented: they stay type 1
                 if (data.drawingBG == false)
                 {
                     this.nameBG = data.iconBG;
@@ -508,9 +509,11 @@ namespace dalnetix.UI.Components
         internal bool drawingBG { get; set; }
         internal bool drawingBar { get; set; }
         internal bool drawingKnob { get; set; }
+        internal int Type { get; set; }
 
         public CSliderData(XmlReader reader)
         {
+            this.Type = 1;
             this.loadXmlData(reader);
         }
 
@@ -535,6 +538,8 @@ namespace dalnetix.UI.Components
                         {
                             Int32.TryParse(data, out type);
                         }
+
+                        this.Type = type;
 
                         bool bgdrawing = false;
 
