@@ -254,8 +254,8 @@ namespace dalnetix
                             }
                             else
                             {
-                                myShape.Height -= diff;
-                                myShape.SetValue(Canvas.TopProperty, diff / 2);
+                                myShape.Height += diff;
+                                myShape.SetValue(Canvas.TopProperty, -diff / 2);
                             }
                         }
                     }
