@@ -120,9 +120,10 @@ namespace dalnetix.UI.Popup
 
             if (hasWhiteSlider)
             {
-                this.sliderWhite.Visibility = Visibility.Visible;
+                if (this.sliderWhite != null)
+                    this.sliderWhite.Visibility = Visibility.Visible;
 
-                if (!useSaturation)
+                if (useSaturation)
                 {
                     this.saturationSlider.SetValue(Canvas.LeftProperty, (double)CColorSliderPopup.data.BrightnessSliderData.Left);
                     this.saturationSlider.SetValue(Canvas.TopProperty, (double)CColorSliderPopup.data.BrightnessSliderData.Top);
