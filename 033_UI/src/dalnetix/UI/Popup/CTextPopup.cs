@@ -154,12 +154,12 @@ namespace dalnetix.UI.Popup
 
 		private void onNext()
 		{
-			this.scroller.ScrollToVerticalOffset(this.verticalPosition += this.Document.Document.LineHeight);
+			this.scroller.ScrollToVerticalOffset(this.verticalPosition = Math.Min(this.verticalPosition + this.Document.Document.LineHeight, this.scroller.ScrollableHeight));
 		}
 
 		private void onPrevious()
 		{
-			this.scroller.ScrollToVerticalOffset(this.verticalPosition -= this.Document.Document.LineHeight);
+			this.scroller.ScrollToVerticalOffset(this.verticalPosition = Math.Max(this.verticalPosition - this.Document.Document.LineHeight, 0));
 		}
 
 		private void OnDocumentLoaded(object sender, RoutedEventArgs args)
