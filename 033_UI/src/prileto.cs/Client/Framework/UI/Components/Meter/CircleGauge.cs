@@ -274,7 +274,7 @@ namespace dalnetix.UI.Components.Meter
                 double[] keys = stages.Keys.ToArray();
                 Color[] colors = stages.Values.ToArray();
 
-                if (keys != null && keys.Length >= CircleGauge.StagesCount)
+                if (keys != null && keys.Length >= CircleGauge.StagesCount && values.Length >= keys.Length)
                 {
                     stages.Clear();
 
@@ -408,6 +408,7 @@ namespace dalnetix.UI.Components.Meter
                     }
                     else
                     {
+                        changing = false;
                         throw e;
                     }
                 }
@@ -440,8 +441,7 @@ namespace dalnetix.UI.Components.Meter
             {
                 component = new T();
                 component.Name = name;
-                AddLogicalChild(component);
-                AddVisualChild(component);
+                Children.Add(component);
             }
 
             return component;
@@ -682,6 +682,16 @@ namespace dalnetix.UI.Components.Meter
         {
             if (BoundLabelsVisible && calculator != null)
             {
+                if (LowerBoundLabel == null)
+                {
+                    LowerBoundLabel = CreateComponent<TextBlock>("lowerBoundLabel");
+                }
+
+                if (UpperBoundLabel == null)
+                {
+                    UpperBoundLabel = CreateComponent<TextBlock>("upperBoundLabel");
+                }
+
                 LowerBoundLabel.Text = calculator.LowerBound.ToString(formatProvider);
                 UpperBoundLabel.Text = calculator.UpperBound.ToString(formatProvider);
             }

@@ -67,6 +67,7 @@ namespace dalnetix.UI.Components.Meter
                     }
                     else
                     {
+                        IsChanging = false;
                         throw e;
                     }
                 }
