@@ -125,9 +125,10 @@ namespace prileto_net
                 catch (System.Exception e)
                 {
                     CLog.logError(activeDownload + "\r\n" + e.ToString());
+                    dlgOnAllComplete allComplete = onAllComplete;
                     haltDownload();
-                    if (onAllComplete != null) // fertig
-                        CMain._item.clientCanvas.Dispatcher.Invoke(DispatcherPriority.Normal, onAllComplete);
+                    if (allComplete != null) // fertig
+                        CMain._item.clientCanvas.Dispatcher.Invoke(DispatcherPriority.Normal, allComplete);
                 }
             }
             catch
