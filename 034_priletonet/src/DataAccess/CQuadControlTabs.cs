@@ -52,7 +52,10 @@ namespace prileto_net
         {
             try
             {
-                if ((_aktivPos < _leftPos) || (_aktivPos >= (_leftPos + myTabList.Count)))
+                if (myIcoTabEmpty == null)
+                {
+                }
+                else if ((_aktivPos < _leftPos) || (_aktivPos >= (_leftPos + myTabList.Count)))
                 {
                     myIcoTabEmpty.Visibility = Visibility.Visible;
                 }
