@@ -41,6 +41,7 @@ namespace Selsatia.TCP
 
         public bool IsLogging { get; set; }
         private List<ClientThread> myClientList;
+        private readonly object myClientListLock = new object();
 
         public int ConnectedClients
         {
@@ -61,7 +62,10 @@ namespace Selsatia.TCP
 
         public void Quit()
         {
-            foreach (ClientThread client in myClientList.ToArray())
+            ClientThread[] clients;
+            lock (myClientListLock)
+                clients = myClientList.ToArray();
+            foreach (ClientThread client in clients)
             {
                 client.Client.Close();
             }
@@ -85,7 +89,8 @@ namespace Selsatia.TCP
                 {
                     TcpClient client = this.myTcpListener.AcceptTcpClient();
                     Thread listenThread = new Thread(new ParameterizedThreadStart(HandleClient));
-                    myClientList.Add(new ClientThread(listenThread, client));
+                    lock (myClientListLock)
+                        myClientList.Add(new ClientThread(listenThread, client));
                     listenThread.Start(client);
                 }
                 catch
@@ -130,12 +135,15 @@ namespace Selsatia.TCP
                 if (IsLogging)
                     CLog.logInfo("empfangen: " + encoder.GetString(message, 0, bytesRead));
             }
-            for (int i = myClientList.Count - 1; i >= 0; i--)
+            lock (myClientListLock)
             {
-                if (myClientList[i].Client == tcpClient)
+                for (int i = myClientList.Count - 1; i >= 0; i--)
                 {
-                    myClientList.RemoveAt(i);
-                    break;
+                    if (myClientList[i].Client == tcpClient)
+                    {
+                        myClientList.RemoveAt(i);
+                        break;
+                    }
                 }
             }
 
