@@ -63,5 +63,15 @@ namespace QuadClient.Tests.Editor
             Assert.Contains("<size full=\"1\" width=\"800\" height=\"600\" />", text);
             Assert.Contains("<design key=\"2\" border=\"0\" />", text);
         }
+
+        [Fact]
+        public void FullValueAboveTwoIsAFullScreenAndIsSavedUnchanged()
+        {
+            string file = TempCopy("<config><size full=\"3\" width=\"800\" height=\"600\"/></config>");
+            CConfig_xml config = new CConfig_xml();
+            config.readFile(file);
+            config.saveFile();
+            Assert.Contains("<size full=\"3\" width=\"800\" height=\"600\" />", File.ReadAllText(file));
+        }
     }
 }

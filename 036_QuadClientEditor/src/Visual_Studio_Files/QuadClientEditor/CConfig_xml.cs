@@ -357,9 +357,9 @@ namespace quad_client_config_editor
             {
                     size_fullscreen = new CFullscreen(0, "#grid.size_no_fullscreen");
             }
-            if (size_full == 1)
+            if ((size_full == 1) || (size_full > 2))
             {
-                   size_fullscreen = new CFullscreen(1, "#grid.fullscreen1");
+                   size_fullscreen = new CFullscreen(size_full, "#grid.fullscreen1");
             }
             if (size_full == 2)
             {
@@ -492,6 +492,7 @@ namespace quad_client_config_editor
             }
             catch
             {
+                throw;
             }
         }
 
