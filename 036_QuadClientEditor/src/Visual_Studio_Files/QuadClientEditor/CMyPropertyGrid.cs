@@ -203,8 +203,8 @@ namespace quad_client_config_editor
             {
                 case 4: // fullscreen
                 case 7: // center
-                    if ((old_size_fullscreen.Equals(Form1.config.size_fullscreen) == false) ||
-                        (old_size_center.Equals(Form1.config.size_center) == false))
+                    if ((object.Equals(old_size_fullscreen, Form1.config.size_fullscreen) == false) ||
+                        (object.Equals(old_size_center, Form1.config.size_center) == false))
                     {
                         DrawCat(0);
                     }
