@@ -74,6 +74,22 @@ namespace QuadClient.Tests.Converter
 		}
 
 		[Fact]
+		public void FloorOwnParentAndBrowserMenuWithoutUrlAreReportedInTransferLog()
+		{
+			string output = Repo.Temp();
+			Run(Path.Combine(Repo.ProjectCopy(p => p.Replace("floor id=\"100\" floorid=\"0\"", "floor id=\"100\" floorid=\"100\"")
+				.Replace("caption=\"Web page\" img=\"web\" list=\"0\" usergrps=\"1\" plugin1=\"500\" pos1=\"0\" urlmode=\"0\"",
+					"caption=\"Web page\" img=\"web\" list=\"0\" usergrps=\"1\" plugin1=\"500\" pos1=\"0\" urlmode=\"1\"")), "quadconfig"), output, false);
+
+			XmlDocument log = Load(output, "quadconfig/transfer/transfer.log");
+			Assert.Equal("2", log.SelectSingleNode("/transfer/state").InnerText);
+			string msgs = "";
+			foreach (XmlElement msg in log.SelectNodes("/transfer/msgs/msg"))
+				msgs += msg.GetAttribute("key") + " " + msg.GetAttribute("id") + ";";
+			Assert.Equal("kfflooown 100;kfbrowsempty 401;", msgs);   // logged once each; the run ends (no endless floor recursion)
+		}
+
+		[Fact]
 		public void PermissionsAreTheGroupsOfFloorRoomDeviceAndPluginInstance()
 		{
 			// floor 1+2, room 1, device 1+2 -> KO 1 for group 1; the instance (group 2) links KO 1002 -> KO 2 for group 2

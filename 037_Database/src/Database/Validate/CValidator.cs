@@ -64,8 +64,16 @@ namespace Quadconverter {
                             back = false;
                         }
                     } else {
-                        CFloor.getFloorByID(floor.pidNo, _floors).childFloors.Add(floor);
-                        floor.isChild = true;
+                        CFloor parentFloor = CFloor.getFloorByID(floor.pidNo, _floors);
+                        if (reachesFloor(floor, parentFloor)) {
+                            if (floor.id != floor.pidNo) {
+                                CLog.logError("Floor " + floor + ": darf kein eigener Elternfloor sein", CLog.Errortype.fatal, "kfflooown", CLog.Itemtype.floor, floor.id);
+                                back = false;
+                            }
+                        } else {
+                            parentFloor.childFloors.Add(floor);
+                            floor.isChild = true;
+                        }
                     }
 
                     if (floor.id == floor.pidNo) {
@@ -217,16 +225,17 @@ namespace Quadconverter {
                     if (menu.urlmode == 1) {
                         if (menu.url0 == null || menu.url0 == "") {
                             CLog.logError("URL des Browser ist ungültig", CLog.Errortype.fatal, "kfbrowsempty", CLog.Itemtype.menu, menu.id);
+                            back = false;
                         }
-                        if (!menu.url0.StartsWith("http://") && !menu.url0.StartsWith("https://"))
+                        if (menu.url0 != null && !menu.url0.StartsWith("http://") && !menu.url0.StartsWith("https://"))
                             menu.url0 = "http://" + menu.url0;
                     }
                     if (menu.urlmode == 2) {
-                        if (menu.url1 != "" && !menu.url1.StartsWith("http://") && !menu.url1.StartsWith("https://")) menu.url1 = "http://" + menu.url1;
-                        if (menu.url2 != "" && !menu.url2.StartsWith("http://") && !menu.url2.StartsWith("https://")) menu.url2 = "http://" + menu.url2;
-                        if (menu.url3 != "" && !menu.url3.StartsWith("http://") && !menu.url3.StartsWith("https://")) menu.url3 = "http://" + menu.url3;
-                        if (menu.url4 != "" && !menu.url4.StartsWith("http://") && !menu.url4.StartsWith("https://")) menu.url4 = "http://" + menu.url4;
-                        if (menu.url5 != "" && !menu.url5.StartsWith("http://") && !menu.url5.StartsWith("https://")) menu.url5 = "http://" + menu.url5;
+                        if (!string.IsNullOrEmpty(menu.url1) && !menu.url1.StartsWith("http://") && !menu.url1.StartsWith("https://")) menu.url1 = "http://" + menu.url1;
+                        if (!string.IsNullOrEmpty(menu.url2) && !menu.url2.StartsWith("http://") && !menu.url2.StartsWith("https://")) menu.url2 = "http://" + menu.url2;
+                        if (!string.IsNullOrEmpty(menu.url3) && !menu.url3.StartsWith("http://") && !menu.url3.StartsWith("https://")) menu.url3 = "http://" + menu.url3;
+                        if (!string.IsNullOrEmpty(menu.url4) && !menu.url4.StartsWith("http://") && !menu.url4.StartsWith("https://")) menu.url4 = "http://" + menu.url4;
+                        if (!string.IsNullOrEmpty(menu.url5) && !menu.url5.StartsWith("http://") && !menu.url5.StartsWith("https://")) menu.url5 = "http://" + menu.url5;
                     }
                 }
             } else {
@@ -294,15 +303,15 @@ namespace Quadconverter {
                             if (button.url0 == null || button.url0 == "") {
                                 CLog.logError("URL des Browser ist ungültig", CLog.Errortype.fatal, "kfbrowsempty", CLog.Itemtype.myTouchButton, button.id);
                             }
-                            if (!button.url0.StartsWith("http://") && !button.url0.StartsWith("https://"))
+                            if (button.url0 != null && !button.url0.StartsWith("http://") && !button.url0.StartsWith("https://"))
                                 button.url0 = "http://" + button.url0;
                         }
                         if (button.urlmode == 2) {
-                            if (button.url1 != "" && !button.url1.StartsWith("http://") && !button.url1.StartsWith("https://")) button.url1 = "http://" + button.url1;
-                            if (button.url2 != "" && !button.url2.StartsWith("http://") && !button.url2.StartsWith("https://")) button.url2 = "http://" + button.url2;
-                            if (button.url3 != "" && !button.url3.StartsWith("http://") && !button.url3.StartsWith("https://")) button.url3 = "http://" + button.url3;
-                            if (button.url4 != "" && !button.url4.StartsWith("http://") && !button.url4.StartsWith("https://")) button.url4 = "http://" + button.url4;
-                            if (button.url5 != "" && !button.url5.StartsWith("http://") && !button.url5.StartsWith("https://")) button.url5 = "http://" + button.url5;
+                            if (!string.IsNullOrEmpty(button.url1) && !button.url1.StartsWith("http://") && !button.url1.StartsWith("https://")) button.url1 = "http://" + button.url1;
+                            if (!string.IsNullOrEmpty(button.url2) && !button.url2.StartsWith("http://") && !button.url2.StartsWith("https://")) button.url2 = "http://" + button.url2;
+                            if (!string.IsNullOrEmpty(button.url3) && !button.url3.StartsWith("http://") && !button.url3.StartsWith("https://")) button.url3 = "http://" + button.url3;
+                            if (!string.IsNullOrEmpty(button.url4) && !button.url4.StartsWith("http://") && !button.url4.StartsWith("https://")) button.url4 = "http://" + button.url4;
+                            if (!string.IsNullOrEmpty(button.url5) && !button.url5.StartsWith("http://") && !button.url5.StartsWith("https://")) button.url5 = "http://" + button.url5;
                         }
                     }
                 }
@@ -338,15 +347,15 @@ namespace Quadconverter {
                         if (browser.url0 == null || browser.url0 == "") {
                             CLog.logError("URL des Browser ist ungültig", CLog.Errortype.fatal, "kfbrowsempty", CLog.Itemtype.browser, browser.id);
                         }
-                        if (!browser.url0.StartsWith("http://") && !browser.url0.StartsWith("https://"))
+                        if (browser.url0 != null && !browser.url0.StartsWith("http://") && !browser.url0.StartsWith("https://"))
                             browser.url0 = "http://" + browser.url0;
                     }
                     if (browser.urlmode == 2) {
-                        if (browser.url1 != "" && !browser.url1.StartsWith("http://") && !browser.url1.StartsWith("https://")) browser.url1 = "http://" + browser.url1;
-                        if (browser.url2 != "" && !browser.url2.StartsWith("http://") && !browser.url2.StartsWith("https://")) browser.url2 = "http://" + browser.url2;
-                        if (browser.url3 != "" && !browser.url3.StartsWith("http://") && !browser.url3.StartsWith("https://")) browser.url3 = "http://" + browser.url3;
-                        if (browser.url4 != "" && !browser.url4.StartsWith("http://") && !browser.url4.StartsWith("https://")) browser.url4 = "http://" + browser.url4;
-                        if (browser.url5 != "" && !browser.url5.StartsWith("http://") && !browser.url5.StartsWith("https://")) browser.url5 = "http://" + browser.url5;
+                        if (!string.IsNullOrEmpty(browser.url1) && !browser.url1.StartsWith("http://") && !browser.url1.StartsWith("https://")) browser.url1 = "http://" + browser.url1;
+                        if (!string.IsNullOrEmpty(browser.url2) && !browser.url2.StartsWith("http://") && !browser.url2.StartsWith("https://")) browser.url2 = "http://" + browser.url2;
+                        if (!string.IsNullOrEmpty(browser.url3) && !browser.url3.StartsWith("http://") && !browser.url3.StartsWith("https://")) browser.url3 = "http://" + browser.url3;
+                        if (!string.IsNullOrEmpty(browser.url4) && !browser.url4.StartsWith("http://") && !browser.url4.StartsWith("https://")) browser.url4 = "http://" + browser.url4;
+                        if (!string.IsNullOrEmpty(browser.url5) && !browser.url5.StartsWith("http://") && !browser.url5.StartsWith("https://")) browser.url5 = "http://" + browser.url5;
                     }
 
                 }
@@ -386,6 +395,14 @@ namespace Quadconverter {
             foreach (CFloor floor in _floor.childFloors) {
                 checkFloorsRec(floor);
             }
+        }
+
+        private static bool reachesFloor(CFloor _from, CFloor _target) {
+            if (_from == _target) return true;
+            foreach (CFloor child in _from.childFloors) {
+                if (reachesFloor(child, _target)) return true;
+            }
+            return false;
         }
 
     }
