@@ -18,6 +18,7 @@ namespace ConfigHost
     /// </summary>
     public static class Program
     {
+        [STAThread]
         public static int Main(string[] args)
         {
             if (args.Length < 1)
