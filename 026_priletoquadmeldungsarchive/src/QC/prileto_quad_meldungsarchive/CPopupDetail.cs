@@ -107,11 +107,11 @@ namespace prileto_quad_meldungsarchive
                     CQuadEnvironment._item.mainCanvas.Children.Add(this);
                 }
 
-                double ypos = Canvas.GetLeft((Canvas)quad.Parent) + (quad.Width - myWidth) / 2;
-                double xpos = Canvas.GetTop((Canvas)quad.Parent) + (quad.Height - myHeight) / 2;
+                double left = Canvas.GetLeft((Canvas)quad.Parent) + (quad.Width - myWidth) / 2;
+                double top = Canvas.GetTop((Canvas)quad.Parent) + (quad.Height - myHeight) / 2;
 
-                baseCanvas.SetValue(Canvas.TopProperty, (double)xpos);
-                baseCanvas.SetValue(Canvas.LeftProperty, (double)ypos);
+                baseCanvas.SetValue(Canvas.TopProperty, (double)top);
+                baseCanvas.SetValue(Canvas.LeftProperty, (double)left);
 
 
                 this.timestamp = timestamp;
