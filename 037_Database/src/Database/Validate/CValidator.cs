@@ -48,13 +48,13 @@ namespace Quadconverter {
             //--------------------------------- FLOORS ------------------------
             CLog.logInfo("START validate floors");
             if (_floors != null && _floors.Count > 0) {
-                List<long> hchecker = new List<long>();
+                List<long> floorIds = new List<long>();
                 foreach (CFloor floor in _floors) {
-                    if (hchecker.Contains(floor.id)) {
+                    if (floorIds.Contains(floor.id)) {
                         CLog.logError("FloorID (" + floor.id + ") ist doppelt.", CLog.Errortype.fatal, "kfdoubfloo", CLog.Itemtype.floor, floor.id);
                         back = false;
                     }
-                    hchecker.Add(floor.id);
+                    floorIds.Add(floor.id);
 
                     if (CFloor.getFloorByID(floor.pidNo, _floors) == null) {
                         if (floor.pidNo == 0) {
@@ -93,13 +93,13 @@ namespace Quadconverter {
             //--------------------------------- ROOMS ------------------------
             CLog.logInfo("START validate rooms");
             if (_rooms != null && _rooms.Count > 0) {
-                List<long> rroomchecker = new List<long>();
+                List<long> roomIds = new List<long>();
                 foreach (CRoom room in _rooms) {
-                    if (rroomchecker.Contains(room.id)) {
+                    if (roomIds.Contains(room.id)) {
                         CLog.logError("RaumID (" + room.id + ") ist doppelt.", CLog.Errortype.fatal, "kfdoubroom", CLog.Itemtype.room, room.id);
                         back = false;
                     }
-                    rroomchecker.Add(room.id);
+                    roomIds.Add(room.id);
 
                     if (CFloor.getFloorByID(room.floorID, _floors) == null) {
                         CLog.logError("Raum " + room + ": Elternraum nicht gefunden.", CLog.Errortype.fatal, "kfroompar", CLog.Itemtype.room, room.id);
@@ -250,23 +250,23 @@ namespace Quadconverter {
             if (CReader.plugins != null && CReader.plugins.Count > 0) {
                 foreach (CPlugin p in CReader.plugins) {
                     if (p.instanceCount > 0) {
-                        int[] insanceCheck = new int[61];
+                        int[] instancesPerGroup = new int[61];
                         int instanceMax = 0;
-                        for (int i = 0; i < insanceCheck.Length; i++)
-                            insanceCheck[i] = 0;
+                        for (int i = 0; i < instancesPerGroup.Length; i++)
+                            instancesPerGroup[i] = 0;
 
                         foreach (CPluginInstance inst in CReader.pluginInstances) {
                             if (inst.parentPlugin == p) {
-                                for (int i = 0; i < insanceCheck.Length; i++)
-                                    insanceCheck[i] += ((inst.usergrps & ((ulong)2 << i - 1) / 2) <= 0) ? 0 : 1;
+                                for (int i = 0; i < instancesPerGroup.Length; i++)
+                                    instancesPerGroup[i] += ((inst.usergrps & ((ulong)2 << i - 1) / 2) <= 0) ? 0 : 1;
                             }
                         }
                         string exceededInstances = "";
-                        for (int i = 1; i < insanceCheck.Length; i++) {
-                            if (instanceMax < insanceCheck[i])
-                                instanceMax = insanceCheck[i];
+                        for (int i = 1; i < instancesPerGroup.Length; i++) {
+                            if (instanceMax < instancesPerGroup[i])
+                                instanceMax = instancesPerGroup[i];
 
-                            if (insanceCheck[i] > p.instanceCount)
+                            if (instancesPerGroup[i] > p.instanceCount)
                                 exceededInstances += i.ToString() + ", ";
                         }
 
@@ -333,15 +333,15 @@ namespace Quadconverter {
             //--------------------------------- BROWSERS ----------------
             CLog.logInfo("START validate Browsers");
             if (CReader.browsers != null && CReader.browsers.Count > 0) {
-                int[] mttGroupChecker = new int[61];
+                int[] browsersPerGroup = new int[61];
                 ulong dupgrps = 0;
 
-                for (int i = 0; i < mttGroupChecker.Length; i++)
-                    mttGroupChecker[i] = 0;
+                for (int i = 0; i < browsersPerGroup.Length; i++)
+                    browsersPerGroup[i] = 0;
 
                 foreach (CBrowser browser in CReader.browsers) {
-                    for (int i = 0; i < mttGroupChecker.Length; i++)
-                        mttGroupChecker[i] += ((browser.usergrps & ((ulong)2 << i - 1) / 2) <= 0) ? 0 : 1;
+                    for (int i = 0; i < browsersPerGroup.Length; i++)
+                        browsersPerGroup[i] += ((browser.usergrps & ((ulong)2 << i - 1) / 2) <= 0) ? 0 : 1;
 
                     if (browser.urlmode == 1) {
                         if (browser.url0 == null || browser.url0 == "") {
@@ -360,8 +360,8 @@ namespace Quadconverter {
 
                 }
 
-                for (int i = 1; i < mttGroupChecker.Length; i++) {
-                    if (1 < mttGroupChecker[i])
+                for (int i = 1; i < browsersPerGroup.Length; i++) {
+                    if (1 < browsersPerGroup[i])
                         dupgrps |= ((ulong)2 << i - 1) / 2;
                 }
 
