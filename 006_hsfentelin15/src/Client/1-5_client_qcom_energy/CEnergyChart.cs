@@ -405,10 +405,10 @@ namespace prileto_quad_energy
             {
                 if (!_xml.IsEmptyElement)
                 {
-                    String mye = _xml.Name;
+                    String parent = _xml.Name;
                     while (_xml.Read())
                     {
-                        if ((_xml.NodeType == XmlNodeType.EndElement) && (_xml.Name == mye))
+                        if ((_xml.NodeType == XmlNodeType.EndElement) && (_xml.Name == parent))
                         {
                             break;
                         }
@@ -803,13 +803,13 @@ namespace prileto_quad_energy
 
         private double calculateForecast(CEnergyData _energyData, ref double _constumptionPerDay, ref double fx0, ref double f0)
         {
-            double myPts = 0;
-            double myVariab = 0;
-            double myAverage1 = 0, myAverage2 = 0;
-            double myVXY = 0, myVXX = 0;
+            double mySumX = 0;
+            double mySumY = 0;
+            double myAverageX = 0, myAverageY = 0;
+            double mySumXY = 0, mySumXX = 0;
 
-            double myValValue2 = 1;
-            double myVal2 = 0;
+            double mySlope = 1;
+            double myIntercept = 0;
             int myValueCounter = 0;
             int myDayStart = 0;
             for (int i = 1; i <= myCalcData.Size; i++)
@@ -821,10 +821,10 @@ namespace prileto_quad_energy
                         myDayStart = i-1;
                     }
                     myValueCounter++;
-                    myPts += i;
-                    myVXX += i*i;
-                    myVariab += myCalcData.consumption.dataArray[i-1];
-                    myVXY += i * myCalcData.consumption.dataArray[i-1];
+                    mySumX += i;
+                    mySumXX += i*i;
+                    mySumY += myCalcData.consumption.dataArray[i-1];
+                    mySumXY += i * myCalcData.consumption.dataArray[i-1];
                 }
             }
 
@@ -836,26 +836,24 @@ namespace prileto_quad_energy
                     {
                         _constumptionPerDay = (myCalcData.consumption.dataArray[myDayStart + myValueCounter-2] - myCalcData.consumption.dataArray[myDayStart]) / myValueCounter;
                     }
-                    myAverage1 = myPts / myValueCounter;
-                    myAverage2 = myVariab / myValueCounter;
+                    myAverageX = mySumX / myValueCounter;
+                    myAverageY = mySumY / myValueCounter;
                 }
 
                 try
                 {
-                    myValValue2 = ((myVXY - myAverage1 * myVariab) / (myVXX - myAverage1 * myPts));
-                    myVal2 = myAverage2 - (myValValue2 * myAverage1);
+                    mySlope = ((mySumXY - myAverageX * mySumY) / (mySumXX - myAverageX * mySumX));
+                    myIntercept = myAverageY - (mySlope * myAverageX);
                 }
                 catch
                 {
                     CLog.logInfo("exception on calculateForecast [a] [b]");
                 }
 
-                fx0 = myVal2;
-                f0 = (-1) * myVal2 / myValValue2;
+                fx0 = myIntercept;
+                f0 = (-1) * myIntercept / mySlope;
 
-                double x = myVal2 + myValValue2 * myCalcData.Size;
-
-                return x;
+                return myIntercept + mySlope * myCalcData.Size;
 
             }
             catch
