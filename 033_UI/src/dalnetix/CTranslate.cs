@@ -102,10 +102,10 @@ namespace dalnetix
 
             if (!_xml.IsEmptyElement)
             {
-                var _tagNAme = _xml.Name; // Tag <text>
+                var _tagName = _xml.Name; // Tag <text>
                 while (_xml.Read())
                 {
-                    if ((_xml.NodeType == System.Xml.XmlNodeType.EndElement) && (_xml.Name == _tagNAme)) // Ende von <text>
+                    if ((_xml.NodeType == System.Xml.XmlNodeType.EndElement) && (_xml.Name == _tagName)) // Ende von <text>
                         break;
                     if (_xml.NodeType == System.Xml.XmlNodeType.Element)
                     {

@@ -445,10 +445,10 @@ namespace de.welvavia.bundle_plugin
 				}
 			}
 			if (pfad != null) {
-				BibZip olbz = new BibZip(pfad,CHsProject.Project.ProjectPath);
-				olbz.CreateBib();
+				BibZip bundleZip = new BibZip(pfad,CHsProject.Project.ProjectPath);
+				bundleZip.CreateBib();
 				// create bundlexml with settings
-				string bibPath = System.IO.Path.Combine(olbz.BibPath, @"bundle.xml");
+				string bibPath = System.IO.Path.Combine(bundleZip.BibPath, @"bundle.xml");
 				XmlWriterSettings set = new XmlWriterSettings();
 				set.Indent = true;
 				using (XmlWriter w = XmlWriter.Create(bibPath,set)) {
@@ -476,8 +476,8 @@ namespace de.welvavia.bundle_plugin
 					}
 				}
 				// erstell die Libfile
-				olbz.CreateBibZip();
-				olbz.RemoveBib();
+				bundleZip.CreateBibZip();
+				bundleZip.RemoveBib();
 			}
 		}
 	}

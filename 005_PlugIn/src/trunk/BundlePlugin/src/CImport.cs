@@ -234,8 +234,7 @@ namespace de.welvavia.bundle_plugin
 		}
 
 		private XmlNodeList updateUsergrps() {
-			XmlNodeList users = _bundle.GetElementsByTagName("usergrp");
-			return users;
+			return _bundle.GetElementsByTagName("usergrp");
 		}
 
 		private XmlNodeList updateRooms() {

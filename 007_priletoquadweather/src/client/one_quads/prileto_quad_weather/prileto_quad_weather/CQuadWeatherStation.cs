@@ -74,10 +74,10 @@ namespace prileto_quad_weather {
 
         private void RegisterDPT() {
             try {
-                foreach (CStationItemContent _cienemt in myStationItemContentList) {
-                    foreach (CStationItemValue _cedp in _cienemt.myValueList) {
-                        CQuadEnvironment._item.registerTag(_cedp.DPT,
-                             new CQuadEnvironment.DelegateOnTagChanged(_cedp.onDPTChanged));
+                foreach (CStationItemContent _content in myStationItemContentList) {
+                    foreach (CStationItemValue _value in _content.myValueList) {
+                        CQuadEnvironment._item.registerTag(_value.DPT,
+                             new CQuadEnvironment.DelegateOnTagChanged(_value.onDPTChanged));
                     }
                 }
             } catch (Exception ex) {
