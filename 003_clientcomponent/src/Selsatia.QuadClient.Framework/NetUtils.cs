@@ -72,7 +72,7 @@ namespace Selsatia.QuadClient.Framework.Net
         {
             Ping pingSender = new Ping();
 
-            PingReply reply = pingSender.Send(ip, (int)timeout, defaultPingData, defaultPingOptions);
+            PingReply reply = pingSender.Send(ip, timeout, defaultPingData, defaultPingOptions);
             return reply.Status == IPStatus.Success;
         }
     }

@@ -217,7 +217,7 @@ namespace prileto_quad_email
                     frame.run(_onFrameClick, _onButtonClick);
                     frame.myPosition = j;
                     frame.Width = _myDisplay.Width;
-                    frame.Height = (double)(_frameData.myHeight);
+                    frame.Height = _frameData.myHeight;
                     frame.SetValue(Canvas.TopProperty, (double)((j * _frameData.myHeight + 1) + _frameData.myTop));
                     frame.SetValue(Canvas.LeftProperty, (double)0);
 

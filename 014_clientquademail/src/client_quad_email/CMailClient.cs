@@ -31,8 +31,8 @@ namespace prileto_quad_email
             {
                 if (onBeforeReceive != null) onBeforeReceive(acc);
 
-                IProtocolLogger logger = logEnable ? new ProtocolLogger(logPath, true) : (IProtocolLogger)new NullProtocolLogger();
-                using (MailService client = acc.Protocol == ServerProtocolType.IMAP ? (MailService)new ImapClient(logger) : new Pop3Client(logger))
+                IProtocolLogger logger = logEnable ? new ProtocolLogger(logPath, true) : new NullProtocolLogger();
+                using (MailService client = acc.Protocol == ServerProtocolType.IMAP ? new ImapClient(logger) : new Pop3Client(logger))
                 {
                     client.Connect(acc.Server, acc.Port, acc.SSL ? SecureSocketOptions.SslOnConnect : SecureSocketOptions.None);
                     client.Authenticate(acc.Login, acc.Password);

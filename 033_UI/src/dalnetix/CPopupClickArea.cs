@@ -126,8 +126,8 @@ namespace dalnetix
         {
             int value;
             myParent = _parent;
-            SetValue(LeftProperty, int.TryParse(myData.myLeft, out value) ? (double)value : 0.0);
-            SetValue(TopProperty, int.TryParse(myData.myTop, out value) ? (double)value : 0.0);
+            SetValue(LeftProperty, int.TryParse(myData.myLeft, out value) ? value : 0.0);
+            SetValue(TopProperty, int.TryParse(myData.myTop, out value) ? value : 0.0);
             Width = int.TryParse(myData.myWidth, out value) ? value : 0;
             Height = int.TryParse(myData.myHeight, out value) ? value : 0;
             Background = Brushes.Transparent;

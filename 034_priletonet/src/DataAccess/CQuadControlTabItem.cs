@@ -116,7 +116,7 @@ namespace prileto_net
                 }
 
                 // Der Text im Tab
-                myTitel = (CText)CText.create(myTabItemData.myTitelData, this);
+                myTitel = CText.create(myTabItemData.myTitelData, this);
                 if (myTitel != null)
                 {
                     myTitel._visible = false;

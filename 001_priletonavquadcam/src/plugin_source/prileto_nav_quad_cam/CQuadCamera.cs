@@ -460,8 +460,8 @@ namespace prileto_quad_cam
                     this.camCanvas.Width = display.Width;
                     this.camCanvas.Height = display.Height;
                 }
-                this.camImage.SetValue(Canvas.TopProperty, (double)((this.camCanvas.Height - height) / 2));
-                this.camImage.SetValue(Canvas.LeftProperty, (double)((this.camCanvas.Width - width) / 2));
+                this.camImage.SetValue(Canvas.TopProperty, (this.camCanvas.Height - height) / 2);
+                this.camImage.SetValue(Canvas.LeftProperty, (this.camCanvas.Width - width) / 2);
 
                 this.baseWidth = width;
                 this.baseHeight = height;

@@ -89,7 +89,7 @@ namespace Selsatia.QuadClient.Plugins.Miele.Net
       {
          MieleMessage other = obj as MieleMessage;
 
-         return !((object)other == null) && this.Equals(other);
+         return !(other == null) && this.Equals(other);
       }
 
       public override int GetHashCode()

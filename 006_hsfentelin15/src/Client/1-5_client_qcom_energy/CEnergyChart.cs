@@ -907,7 +907,7 @@ namespace prileto_quad_energy
                     clearGraph();
 
                     double wx = ((double)myChartData.myWidth / _energyData.Size);
-                    double wy = ((double)myChartData.myHeight / ((myYTickList.Count - 1) * myFactor * myScaleY));
+                    double wy = (myChartData.myHeight / ((myYTickList.Count - 1) * myFactor * myScaleY));
 
                     double ofsY = myChartData.myTop + (myChartData.myHeight - myCalcData.consumption.dataArray[0] * wy);
 
@@ -968,7 +968,7 @@ namespace prileto_quad_energy
                         }
                         myLine.Y1 = myChartData.myTop + myChartData.myHeight - fx0 * wy;
 
-                        myLine.X2 = (double)(myChartData.myLeft + myChartData.myWidth);
+                        myLine.X2 = myChartData.myLeft + myChartData.myWidth;
                         myLine.Y2 = myChartData.myTop + myChartData.myHeight - fc * wy;
                         myLine.StrokeThickness = 1;
                         myLine.Stroke = myBrush;
@@ -988,9 +988,9 @@ namespace prileto_quad_energy
 
                         Line myLine = new Line();
 
-                        myLine.X1 = (double)myChartData.myLeft;
-                        myLine.Y1 = (double)(myChartData.myTop + myChartData.myHeight);
-                        myLine.X2 = (double)(myChartData.myLeft + myChartData.myWidth);
+                        myLine.X1 = myChartData.myLeft;
+                        myLine.Y1 = myChartData.myTop + myChartData.myHeight;
+                        myLine.X2 = myChartData.myLeft + myChartData.myWidth;
 
                         if (_rateinfo.PriceMode)
                         {

@@ -110,7 +110,7 @@ namespace prileto_quad_audio {
 
       public int getAktPos() {
          if(songList!=null && songPos>=0 && songPos<songList.Count) {
-            return (int)songPos;
+            return songPos;
          }
 
          return 0;

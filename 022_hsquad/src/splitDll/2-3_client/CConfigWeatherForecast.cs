@@ -175,25 +175,25 @@ namespace prileto_quad_weatherforecast
                 fldStation = myInputList.createInputField(ListFieldData[4]);
                 fldStation._isDisabled = true;
 
-                clickRequestCountry = CPopupClickArea.create((IPopupBase)this, FieldButtonData[0], this, 5, "#OK");
-                clickRequestStation = CPopupClickArea.create((IPopupBase)this, FieldButtonData[3], this, 6, "#OK");
+                clickRequestCountry = CPopupClickArea.create(this, FieldButtonData[0], this, 5, "#OK");
+                clickRequestStation = CPopupClickArea.create(this, FieldButtonData[3], this, 6, "#OK");
 
                 // Country navigation buttons
-                clickPrevCountry = CPopupClickArea.create((IPopupBase)this, ClickFieldData[1,0], this, 7);
+                clickPrevCountry = CPopupClickArea.create(this, ClickFieldData[1,0], this, 7);
                 clickPrevCountry._secState = true;
-                clickNextCountry = CPopupClickArea.create((IPopupBase)this, ClickFieldData[1,1], this, 8);
+                clickNextCountry = CPopupClickArea.create(this, ClickFieldData[1,1], this, 8);
                 clickNextCountry._secState = true;
 
                 // Stations navigation buttons
-                clickPrevStation = CPopupClickArea.create((IPopupBase)this, ClickFieldData[4,0], this, 9);
+                clickPrevStation = CPopupClickArea.create(this, ClickFieldData[4,0], this, 9);
                 clickPrevStation._secState = true;
-                clickNextStation = CPopupClickArea.create((IPopupBase)this, ClickFieldData[4,1], this, 10);
+                clickNextStation = CPopupClickArea.create(this, ClickFieldData[4,1], this, 10);
                 clickNextStation._secState = true;
 
-                searchMethodCheckBox = CPopupClickArea.create((IPopupBase)this, CheckBoxData[2], this, 11);
+                searchMethodCheckBox = CPopupClickArea.create(this, CheckBoxData[2], this, 11);
 
-                clickOk = CPopupClickArea.create((IPopupBase)this, _defaultClickOkData, this, 1);
-                clickEsc = CPopupClickArea.create((IPopupBase)this, _defaultClickEscData, this, 2);
+                clickOk = CPopupClickArea.create(this, _defaultClickOkData, this, 1);
+                clickEsc = CPopupClickArea.create(this, _defaultClickEscData, this, 2);
 
                 Localize(queryLanguageCode);
             }

@@ -100,7 +100,7 @@ namespace prileto_quad_meldungsarchive
                     blockingCanvas.Height = CQuadEnvironment._item.mainCanvas.Height;
                     blockingCanvas.SetValue(Canvas.TopProperty, (double)0);
                     blockingCanvas.SetValue(Canvas.LeftProperty, (double)0);
-                    blockingCanvas.Background = new SolidColorBrush(Color.FromArgb((byte)0, (byte)0, (byte)0, (byte)0));
+                    blockingCanvas.Background = new SolidColorBrush(Color.FromArgb(0, 0, 0, 0));
                     blockingCanvas.Visibility = System.Windows.Visibility.Hidden;
 
                     CQuadEnvironment._item.mainCanvas.Children.Add(blockingCanvas);
@@ -110,8 +110,8 @@ namespace prileto_quad_meldungsarchive
                 double left = Canvas.GetLeft((Canvas)quad.Parent) + (quad.Width - myWidth) / 2;
                 double top = Canvas.GetTop((Canvas)quad.Parent) + (quad.Height - myHeight) / 2;
 
-                baseCanvas.SetValue(Canvas.TopProperty, (double)top);
-                baseCanvas.SetValue(Canvas.LeftProperty, (double)left);
+                baseCanvas.SetValue(Canvas.TopProperty, top);
+                baseCanvas.SetValue(Canvas.LeftProperty, left);
 
 
                 this.timestamp = timestamp;
@@ -266,7 +266,7 @@ namespace prileto_quad_meldungsarchive
                 this.Height = CQuadEnvironment._item.mainCanvas.Height;
                 this.SetValue(Canvas.TopProperty, (double)0);
                 this.SetValue(Canvas.LeftProperty, (double)0);
-                this.Background = new SolidColorBrush(Color.FromArgb((byte)0, (byte)0, (byte)0, (byte)0));
+                this.Background = new SolidColorBrush(Color.FromArgb(0, 0, 0, 0));
                 this.baseCanvas = new Canvas();
                 this.baseCanvas.Width = myWidth;
                 this.baseCanvas.Height = myHeight;

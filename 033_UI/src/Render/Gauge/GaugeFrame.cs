@@ -933,7 +933,7 @@ namespace dalnetix.UI.Frame
                 {
                     popup = new CTextPopup();
                     Panel owner = Parent as Panel;
-                    Panel display = owner ?? (Panel)this;
+                    Panel display = owner ?? this;
                     popup.Run(display);
                 }
                 popup.Show(title, text, OnPopupFinish);

@@ -88,7 +88,7 @@ namespace dalnetix.UI.Frame
                 clickNext = CButton.create(design.NextData, this, OnNext);
 
                 ActionBar = new CActionBar<CCustomClickArea, CCustomClickArea.Data>(design.ActionBarData, this);
-                ActionBar.run(onFinish != null ? (Action<Point>)delegate { onFinish(); } : null, onAction1, onAction2);
+                ActionBar.run(onFinish != null ? delegate { onFinish(); } : null, onAction1, onAction2);
             }
             catch (Exception e)
             {

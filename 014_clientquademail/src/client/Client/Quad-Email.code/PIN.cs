@@ -251,10 +251,10 @@ namespace prileto_quad_email
 				//...............................................................................
 				// Panel item...
 				this.baseCanvas = new Canvas();
-				this.baseCanvas.Width = (double)this.myWidth;
-				this.baseCanvas.Height = (double)this.myHeight;
-				this.baseCanvas.SetValue( Canvas.TopProperty, (double)y );
-				this.baseCanvas.SetValue( Canvas.LeftProperty, (double)x );
+				this.baseCanvas.Width = myWidth;
+				this.baseCanvas.Height = myHeight;
+				this.baseCanvas.SetValue( Canvas.TopProperty, y);
+				this.baseCanvas.SetValue( Canvas.LeftProperty, x);
 				//.............................................................
 				this.bgIcon = CIconVector.create( this.myBgIcon, this.myWidth, this.myHeight, this.baseCanvas ) ;
 

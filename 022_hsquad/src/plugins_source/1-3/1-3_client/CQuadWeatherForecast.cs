@@ -770,7 +770,7 @@ namespace prileto_quad_weatherforecast
             switch (unit)
             {
                 case "°F":
-                    float? fahrenheit = (value == null) ? null : (float?)((float)value).ToFahrenheit();
+                    float? fahrenheit = (value == null) ? null : ((float)value).ToFahrenheit();
                     result = fahrenheit.ToString(format, substitute, unit);
                     break;
                 case "°C":
@@ -795,19 +795,19 @@ namespace prileto_quad_weatherforecast
             switch (unit)
             {
                 case SpeedUnit.MeterPerSecond:
-                    converted = (value == null) ? null : (float?)((float)value).ToMeterPerSecond();
+                    converted = (value == null) ? null : ((float)value).ToMeterPerSecond();
                     result = converted.ToString(format, substitute, _unit);
                     break;
                 case SpeedUnit.Beaufort:
-                    converted = (value == null) ? null : (float?)(float)((float)value).ToBeaufort(SpeedUnit.KilometerPerHour);
+                    converted = (value == null) ? null : ((float)value).ToBeaufort(SpeedUnit.KilometerPerHour);
                     result = converted.ToString(format, substitute, _unit);
                     break;
                 case SpeedUnit.Knots:
-                    converted = (value == null) ? null : (float?)((float)value).ToKnots();
+                    converted = (value == null) ? null : ((float)value).ToKnots();
                     result = converted.ToString(format, substitute, _unit);
                     break;
                 case SpeedUnit.Miles:
-                    converted = (value == null) ? null : (float?)((float)value).ToMiles();
+                    converted = (value == null) ? null : ((float)value).ToMiles();
                     result = converted.ToString(format, substitute, _unit);
                     break;
                 case SpeedUnit.KilometerPerHour:

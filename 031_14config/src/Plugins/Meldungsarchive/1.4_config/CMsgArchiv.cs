@@ -19,7 +19,7 @@ namespace meldungsarchive_config
 
             Archive = new CPluginLinkMsgArchive();
             int ri;
-            base.Links[ri = base.CalculateFieldID(++LinkID)] = (CPluginLink)Archive;
+            base.Links[ri = base.CalculateFieldID(++LinkID)] = Archive;
             archiveField = new CGridFieldMsgArchive(ri, CQConfig.FW.Translate("#0-4_arch_msgarchiv"), CQConfig.FW.Translate("#0-4_arch_msgarchiv_comment"), this, "Archive");
         }
 

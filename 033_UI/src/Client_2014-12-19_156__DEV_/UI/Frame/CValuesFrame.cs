@@ -137,7 +137,7 @@ namespace	dalnetix.UI.Frame
 					this.ValueLabel[0]._text = this.Tag1.Text;
 				}
 
-				this.ValueString[0]._text = string.Format(this.DatumFormat, (double)numericValue, this.Tag1.Unit);
+				this.ValueString[0]._text = string.Format(this.DatumFormat, numericValue, this.Tag1.Unit);
 			}
 			else
 			{
@@ -156,7 +156,7 @@ namespace	dalnetix.UI.Frame
 			{
 				this.Tag2.Value = numericValue;
 				this.Lines[1].Label._text = this.Tag2.Text;
-				this.Lines[1].Value._text = string.Format(this.datumFormat2, (double)numericValue, Tag2.Unit);
+				this.Lines[1].Value._text = string.Format(this.datumFormat2, numericValue, Tag2.Unit);
 			}
 			else
 			{
@@ -175,7 +175,7 @@ namespace	dalnetix.UI.Frame
 			{
 				this.Tag3.Value = numericValue;
 				this.Lines[2].Label._text = this.Tag3.Text;
-				this.Lines[2].Value._text = string.Format(this.datumFormat3, (double)numericValue, Tag3.Unit);
+				this.Lines[2].Value._text = string.Format(this.datumFormat3, numericValue, Tag3.Unit);
 			}
 			else
 			{

@@ -271,7 +271,7 @@ namespace prileto_quad_energy
                         energyWater.Width = (myDisplay.Width) / 3;
                         energyWater.Height = (myDisplay.Height);
                         energyWater.SetValue(Canvas.TopProperty, 0.0);
-                        energyWater.SetValue(Canvas.LeftProperty, (double)(myDisplay.Width * widthPart / 3));
+                        energyWater.SetValue(Canvas.LeftProperty, myDisplay.Width * widthPart / 3);
                         energyWater.run(onEnergyWaterClick);
                         energyWater.Visibility = Visibility.Visible;
                         myDisplay.Children.Add(energyWater);
@@ -286,7 +286,7 @@ namespace prileto_quad_energy
                         energyPower.Width = (myDisplay.Width ) / 3;
                         energyPower.Height = (myDisplay.Height);
                         energyPower.SetValue(Canvas.TopProperty, 0.0);
-                        energyPower.SetValue(Canvas.LeftProperty, (double)(myDisplay.Width * widthPart / 3));
+                        energyPower.SetValue(Canvas.LeftProperty, myDisplay.Width * widthPart / 3);
                         energyPower.run(onEnergyPowerClick);
                         energyPower.Visibility = Visibility.Visible;
                         myDisplay.Children.Add(energyPower);

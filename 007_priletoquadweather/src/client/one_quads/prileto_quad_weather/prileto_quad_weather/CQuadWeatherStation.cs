@@ -260,7 +260,7 @@ namespace prileto_quad_weather {
                     // ただスクロール自体はアイテムを２つ単位のため、データ件数を２で
                     // 除算して画面の高さと同等になり、余りが生じた場合は１加算が必須
                     // ただし、加算は１回のみ
-                    myScrollBar.calcSize(3, (int)(myStationItemContentList.Count / 2) + (myStationItemContentList.Count % 2));
+                    myScrollBar.calcSize(3, myStationItemContentList.Count / 2 + (myStationItemContentList.Count % 2));
                 }
                 // ページ送りがないため表示決め打ち
                 showStationItems(0);

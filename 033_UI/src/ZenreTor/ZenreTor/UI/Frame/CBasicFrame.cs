@@ -81,7 +81,7 @@ namespace dalnetix.UI.Frame
         private static void LoadDesignData(XmlReader xml)
         {
             if (data == null)
-                data = (Data)new Data(xml);
+                data = new Data(xml);
 
             if (CClickableFrame.data == null)
                 CClickableFrame.data = data;
@@ -93,7 +93,7 @@ namespace dalnetix.UI.Frame
         private static void LoadDesignData_1x3(XmlReader xml)
         {
             if (data_1x3 == null)
-                data_1x3 = (Data)new Data(xml);
+                data_1x3 = new Data(xml);
         }
 
         protected virtual void LoadConfigurationData(XmlReader xml)

@@ -57,7 +57,7 @@ namespace dalnetix.UI.Frame
         public static new void LoadDesignData(XmlReader xml)
         {
             if (data == null)
-                data = (Data)new Data(xml);
+                data = new Data(xml);
         }
 
         protected override void ApplyCustomDesignData()

@@ -94,13 +94,13 @@ namespace prileto_quad_ajax
                                         {
                                             int locValue = 0;
                                             int.TryParse(reader.GetAttribute("left"), out locValue);
-                                            displayLeft = (double)locValue;
+                                            displayLeft = locValue;
                                             int.TryParse(reader.GetAttribute("top"), out locValue);
-                                            displayTop = (double)locValue;
+                                            displayTop = locValue;
                                             int.TryParse(reader.GetAttribute("width"), out locValue);
-                                            displayWidth = (double)locValue;
+                                            displayWidth = locValue;
                                             int.TryParse(reader.GetAttribute("height"), out locValue);
-                                            displayHeight = (double)locValue;
+                                            displayHeight = locValue;
                                         }
                                         break;
                                 }

@@ -748,7 +748,7 @@ namespace prileto_quad_email {
             frameEmail.Hide();
             frameEmail.Disable();
             frameEmail.clear();
-            myDisplay.Children.Remove((UIElement)frameEmail);
+            myDisplay.Children.Remove(frameEmail);
             frameEmail = null;
         }
     }
