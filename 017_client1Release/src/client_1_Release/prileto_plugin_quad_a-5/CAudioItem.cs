@@ -33,8 +33,7 @@ namespace prileto_quad_audio {
       public static CAudioItem createDir(String _baseUri,String _dir) {
          try {
             if(_dir!=null) {
-               CAudioItem tmpAudio=new CAudioItem(_baseUri,_dir,"",true);
-               return tmpAudio;
+               return new CAudioItem(_baseUri,_dir,"",true);
             }
          }
          catch(Exception e) {
@@ -58,8 +57,7 @@ namespace prileto_quad_audio {
                String songType=_file.Substring(pos+1);
 
                if(String.Equals(songType,"mp3",StringComparison.OrdinalIgnoreCase) || String.Equals(songType,"wma",StringComparison.OrdinalIgnoreCase)) {
-                  CAudioItem tmpAudio=new CAudioItem(_baseUri,songName,songType,false);
-                  return tmpAudio;
+                  return new CAudioItem(_baseUri,songName,songType,false);
                }
 
             }

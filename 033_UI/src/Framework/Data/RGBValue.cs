@@ -42,8 +42,7 @@ namespace dalnetix.Data
 
         private Color GetColor()
         {
-            Color color_out = Color.FromArgb(0xff, (byte)color_red, (byte)color_green, (byte)color_blue);
-            return color_out;
+            return Color.FromArgb(0xff, (byte)color_red, (byte)color_green, (byte)color_blue);
         }
 
         public RGBValue(double red, double green, double blue)

@@ -254,9 +254,7 @@ namespace dalnetix.UI.Popup
 			Point centerPoint = new Point(colorRing.Width / 2, colorRing.Height / 2);
 			Vector vector1 = new Vector(100, 0);
 			Vector vector2 = new Vector(pnt.X - centerPoint.X, pnt.Y - centerPoint.Y);
-			double angle = Vector.AngleBetween(vector1, vector2) + 180;
-
-			return angle;
+			return Vector.AngleBetween(vector1, vector2) + 180;
 		}
 
 		void CalculatePointer(double angle)

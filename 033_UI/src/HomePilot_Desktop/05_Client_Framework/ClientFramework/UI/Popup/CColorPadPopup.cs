@@ -35,8 +35,7 @@ namespace dalnetix.UI.Popup
         {
             RGBValue rgbClone = new RGBValue(0, 0, 0);
             rgbClone.CopyColorFromRGB(this.RGB);
-            ColorPreset clone = new ColorPreset(this.ID, rgbClone);
-            return clone;
+            return new ColorPreset(this.ID, rgbClone);
         }
 
         public void WriteXML(XmlWriter xml, double factor)
@@ -433,8 +432,7 @@ namespace dalnetix.UI.Popup
                     }
                     else
                     {
-                        ColorSet nclone = new ColorSet(cs.ID);
-                        nclone = this.tempColorSet.GetClone();
+                        ColorSet nclone = this.tempColorSet.GetClone();
                         this.colorSets.Remove(cs);
                         this.colorSets.Add(nclone);
                         this.colorSet = nclone;

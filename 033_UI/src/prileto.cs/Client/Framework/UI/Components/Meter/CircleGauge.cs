@@ -434,8 +434,7 @@ namespace dalnetix.UI.Components.Meter
 
         protected T CreateComponent<T>(string name) where T : FrameworkElement, new()
         {
-            T component = default(T);
-            component = FindName(name) as T;
+            T component = FindName(name) as T;
 
             if (component == null)
             {
@@ -449,8 +448,7 @@ namespace dalnetix.UI.Components.Meter
 
         protected void ClearComponent<T>(string name) where T : FrameworkElement, new()
         {
-            T component = default(T);
-            component = FindName(name) as T;
+            T component = FindName(name) as T;
 
             if (component != null)
             {
