@@ -199,7 +199,7 @@ namespace prileto_net
         {
             try
             {
-                sendMsg("99||");
+                sendMsg(PONG + "||");
             }
             catch (System.Exception _ex)
             {
@@ -510,12 +510,12 @@ namespace prileto_net
 
         public void sendTagValue(int _tag, string _value)
         {
-            sendMsg("1|" + _tag + "|" + _value);
+            sendMsg(PLC_VALUE_SET_FROM_CLIENT + "|" + _tag + "|" + _value);
         }
 
         public void sendTagValue(int _tag, double _value)
         {
-            sendMsg("1|" + _tag + "|" + _value.ToString(nfi));
+            sendMsg(PLC_VALUE_SET_FROM_CLIENT + "|" + _tag + "|" + _value.ToString(nfi));
         }
 
         public void cmdSequenz(int _seqId, int _cmd)
@@ -845,7 +845,7 @@ namespace prileto_net
         {
             mySalt = _token;
             string pString = buildCodedPassword(myPassword);
-            sendMsg("92|" + pString + "|");
+            sendMsg(ACCEPT_AUTH + "|" + pString + "|");
         }
 
         string getMd5Hash(string input)
@@ -873,7 +873,7 @@ namespace prileto_net
 
         private void startScan()
         {
-            sendMsg("94||");
+            sendMsg(SCAN_START + "||");
         }
 
         public void sendUpload( string _fileName, byte[] _daten )
@@ -928,7 +928,7 @@ namespace prileto_net
                     sBuilder.Append(bMsg[i2].ToString("x2"));
                 }
 
-                sendMsg("96|" + sBuilder.ToString().ToUpper() + "|");
+                sendMsg(NEW_PASSWORD + "|" + sBuilder.ToString().ToUpper() + "|");
             }
         }
 
