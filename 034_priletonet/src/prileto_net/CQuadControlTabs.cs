@@ -52,16 +52,16 @@ namespace prileto_net
         {
             try
             {
-                if (myIcoTabEmpty == null)
+                if (myIcoTabEmpty != null)
                 {
-                }
-                else if ((_aktivPos < _leftPos) || (_aktivPos >= (_leftPos + myTabList.Count)))
-                {
-                    myIcoTabEmpty.Visibility = Visibility.Visible;
-                }
-                else
-                {
-                    myIcoTabEmpty.Visibility = Visibility.Collapsed;
+                    if ((_aktivPos < _leftPos) || (_aktivPos >= (_leftPos + myTabList.Count)))
+                    {
+                        myIcoTabEmpty.Visibility = Visibility.Visible;
+                    }
+                    else
+                    {
+                        myIcoTabEmpty.Visibility = Visibility.Collapsed;
+                    }
                 }
 
                 int _key = _leftPos;
