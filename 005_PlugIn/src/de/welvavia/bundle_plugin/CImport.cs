@@ -363,21 +363,21 @@ namespace de.welvavia.bundle_plugin
 		private XmlNodeList updatePlugins() {
 			XmlNode _xn = _bundle.DocumentElement;
 			XmlNodeList plugins = _bundle.GetElementsByTagName("plugin");
-			HashSet<XmlNode> _done1 = new HashSet<XmlNode>();
-			HashSet<XmlNode> _done2 = new HashSet<XmlNode>();
+			HashSet<XmlNode> _donePlugin1 = new HashSet<XmlNode>();
+			HashSet<XmlNode> _donePlugin2 = new HashSet<XmlNode>();
 			foreach (XmlNode plugin in plugins) {
 				String nid = newId().ToString();
 				String oid = ((XmlElement)plugin).GetAttribute("id");
 
 				XmlNodeList _xl = _xn.SelectNodes("//*[@plugin1 = '" + oid + "']");
 				foreach (XmlNode _x in _xl) {
-					if (_done1.Add(_x))
+					if (_donePlugin1.Add(_x))
 						((XmlElement)_x).SetAttribute("plugin1", nid);
 				}
 
 				_xl = _xn.SelectNodes("//*[@plugin2 = '" + oid + "']");
 				foreach (XmlNode _x in _xl) {
-					if (_done2.Add(_x))
+					if (_donePlugin2.Add(_x))
 						((XmlElement)_x).SetAttribute("plugin2", nid);
 				}
 
