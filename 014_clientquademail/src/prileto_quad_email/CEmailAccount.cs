@@ -112,28 +112,23 @@ namespace prileto_quad_email
                 {
                     Active = false;
                 }
+                str = _xml.GetAttribute("ssl");
+                if (str != null)
+                {
+                    this.SSL = Boolean.Parse(str);
+                }
                 str = _xml.GetAttribute("port");
                 if (str != null)
                 {
                     this.Port = Int32.Parse(str);
                 }
+                else if (this.Protocol == ServerProtocolType.POP3)
+                {
+                    this.Port = this.SSL ? 995 : 110;
+                }
                 else
                 {
-                    string sslStr = _xml.GetAttribute("ssl");
-                    bool ssl = sslStr != null ? Boolean.Parse(sslStr) : this.SSL;
-                    if (this.Protocol == ServerProtocolType.POP3)
-                    {
-                        this.Port = ssl ? 995 : 110;
-                    }
-                    else
-                    {
-                        this.Port = ssl ? 993 : 143;
-                    }
-                }
-                str = _xml.GetAttribute("ssl");
-                if (str != null)
-                {
-                    this.SSL = Boolean.Parse(str);
+                    this.Port = this.SSL ? 993 : 143;
                 }
                 str = _xml.GetAttribute("login");
                 if (str != null)
@@ -149,6 +144,11 @@ namespace prileto_quad_email
                 {
                     this.SMTPServer = str;
                 }
+                str = _xml.GetAttribute("smtp_ssl");
+                if (str != null)
+                {
+                    this.SMTPSSL = Boolean.Parse(str);
+                }
                 str = _xml.GetAttribute("smtp_port");
                 if (str != null)
                 {
@@ -156,14 +156,7 @@ namespace prileto_quad_email
                 }
                 else
                 {
-                    string smtpSslStr = _xml.GetAttribute("smtp_ssl");
-                    bool smtpSsl = smtpSslStr != null ? Boolean.Parse(smtpSslStr) : this.SMTPSSL;
-                    this.SMTPPort = smtpSsl ? 465 : 25;
-                }
-                str = _xml.GetAttribute("smtp_ssl");
-                if (str != null)
-                {
-                    this.SMTPSSL = Boolean.Parse(str);
+                    this.SMTPPort = this.SMTPSSL ? 465 : 25;
                 }
                 str = _xml.GetAttribute("smtp_login");
                 if (str != null)
