@@ -140,8 +140,11 @@ namespace QuadClient.Tests.Miele
             Assert.Equal(WebExceptionStatus.ConnectFailure, refused.Status);
             Assert.Contains("unaccessible", refused.Message);
 
+            GatewayClient other = Client("xgw2000", myPort);   // a second Miele quad of the project, its own gateway account
             WebException denied = Assert.Throws<WebException>(() => Client("wrong", myPort).Devices.Load());
             Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)denied.Response).StatusCode);
+            other.Devices.Load();
+            Assert.Equal(3, other.Devices.Count);
         }
 
         [Fact]

@@ -57,8 +57,11 @@ namespace Selsatia.QuadClient.Plugins.Miele.Core
 
 		#endregion
 
-		public Device(XmlReader xml)
+		private GatewayClient client;
+
+		public Device(XmlReader xml, GatewayClient client)
 		{
+			this.client = client;
 			this.Class = DeviceClass.Unknown;
 			this.State = DeviceState.Off;
 			this.Uid = 0;
@@ -86,10 +89,10 @@ namespace Selsatia.QuadClient.Plugins.Miele.Core
 				try
 				{
 					url = new Uri(action.Url);
-					request = GatewayClient.CreateRequest(url);
+					request = client.CreateRequest(url);
 					response = request.GetResponse();
 					xml = XmlReader.Create(response.GetResponseStream());
-					detail = new DeviceDetail(xml);
+					detail = new DeviceDetail(xml, client);
 				}
 				finally
 				{
@@ -117,7 +120,7 @@ namespace Selsatia.QuadClient.Plugins.Miele.Core
 			try
 			{
 				url = new Uri(action);
-				request = GatewayClient.CreateRequest(url);
+				request = client.CreateRequest(url);
 				response = request.GetResponse();
 				executed = true;
 			}
@@ -160,7 +163,7 @@ namespace Selsatia.QuadClient.Plugins.Miele.Core
 
 			Informations.Load(xml);
 			xml.Read();
-			Actions.Load(xml);
+			Actions.Load(xml, client);
 			xml.ReadEndElement();
 		}
 

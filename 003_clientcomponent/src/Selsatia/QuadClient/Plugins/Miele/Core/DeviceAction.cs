@@ -8,10 +8,13 @@ namespace Selsatia.QuadClient.Plugins.Miele.Core
    {
       #region Initialization
 
-      internal DeviceAction(string name, string url)
+      private GatewayClient client;
+
+      internal DeviceAction(string name, string url, GatewayClient client)
       {
          Name = name;
          Url = url;
+         this.client = client;
       }
 
       #endregion
@@ -31,7 +34,7 @@ namespace Selsatia.QuadClient.Plugins.Miele.Core
          {
             requestUri = new Uri(Url);
 
-            gatewayRequest = GatewayClient.CreateRequest(requestUri);
+            gatewayRequest = client.CreateRequest(requestUri);
             gatewayResponse = gatewayRequest.GetResponse();
             reader = XmlReader.Create(gatewayResponse.GetResponseStream());
 

@@ -15,12 +15,12 @@ namespace Selsatia.QuadClient.Plugins.Miele.Core
        {
        }
 
-       internal void Load(XmlReader xml)
+       internal void Load(XmlReader xml, GatewayClient client)
        {
           Clear();
 
           while (xml.Read() && xml.IsStartElement())
-             Add(new DeviceAction(xml.GetAttribute("name"), xml.GetAttribute("URL")));
+             Add(new DeviceAction(xml.GetAttribute("name"), xml.GetAttribute("URL"), client));
        }
 	}
 }

@@ -10,22 +10,22 @@ namespace Selsatia.QuadClient.Plugins.Miele.Core
         #endregion
 
         #region Constructors
-        public DeviceDetail(XmlReader xml)
+        public DeviceDetail(XmlReader xml, GatewayClient client)
         {
             this.Actions = new DeviceActions();
             this.Informations = new DeviceInformations();
-            this.LoadXmlData(xml);
+            this.LoadXmlData(xml, client);
         }
         #endregion
 
         #region Utilities
-        void LoadXmlData(XmlReader xml)
+        void LoadXmlData(XmlReader xml, GatewayClient client)
         {
             xml.ReadStartElement();
             this.Informations.Load(xml);
 
             xml.Read();
-            this.Actions.Load(xml);
+            this.Actions.Load(xml, client);
             xml.ReadEndElement();
 
 

@@ -9,15 +9,17 @@ namespace Selsatia.QuadClient.Plugins.Miele.Core
       public const byte DefaultInitialCapacity = 8;
 
       private Uri uri;
+      private GatewayClient client;
 
-      public Devices(Uri uri) : this(uri, DefaultInitialCapacity)
+      public Devices(Uri uri, GatewayClient client) : this(uri, client, DefaultInitialCapacity)
       {
  
       }
 
-      public Devices(Uri uri, int capacity) : base(capacity)
+      public Devices(Uri uri, GatewayClient client, int capacity) : base(capacity)
       {
          this.uri = uri;
+         this.client = client;
       }
 
       public void Load()
@@ -30,7 +32,7 @@ namespace Selsatia.QuadClient.Plugins.Miele.Core
 
          try
          {
-            gatewayRequest = GatewayClient.CreateRequest(uri);
+            gatewayRequest = client.CreateRequest(uri);
             gatewayResponse = gatewayRequest.GetResponse();
             reader = XmlReader.Create(gatewayResponse.GetResponseStream());
 
@@ -39,7 +41,7 @@ namespace Selsatia.QuadClient.Plugins.Miele.Core
                reader.MoveToContent();
 
                while (reader.Read() && reader.IsStartElement())
-                  Add(new Device(reader));
+                  Add(new Device(reader, client));
             }
          }
          finally

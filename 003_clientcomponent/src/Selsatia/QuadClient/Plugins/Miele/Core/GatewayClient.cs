@@ -14,10 +14,10 @@ namespace Selsatia.QuadClient.Plugins.Miele.Core
       #endregion
 
 
-      #region Static field(s)
+      #region Request field(s)
 
-      private static NetworkCredential credential = new NetworkCredential();
-      private static int timeout = 60000;
+      private NetworkCredential credential = new NetworkCredential();
+      private int timeout = 60000;
 
       #endregion
 
@@ -35,10 +35,10 @@ namespace Selsatia.QuadClient.Plugins.Miele.Core
       public GatewayClient(Uri uri, NetworkCredential credential, int timeout)
       {
          Uri = uri;
-         Devices = new Devices(uri);
+         Devices = new Devices(uri, this);
 
-         GatewayClient.credential = credential;
-         GatewayClient.timeout = timeout;
+         this.credential = credential;
+         this.timeout = timeout;
 
          this.accessibilityTimeout = Math.Max(minAccessibilityTimeout, timeout / 10);
          this.availabilityTimeout = Math.Max(minAvailabilityTimeout, timeout / 100);
@@ -47,9 +47,9 @@ namespace Selsatia.QuadClient.Plugins.Miele.Core
       #endregion
 
 
-      #region Internal static method(s)
+      #region Internal instance method(s)
 
-      internal static WebRequest CreateRequest(Uri uri)
+      internal WebRequest CreateRequest(Uri uri)
       {
          WebRequest request = WebRequest.Create(uri);
 
