@@ -175,6 +175,18 @@ namespace QuadClient.Tests.Config
             Assert.Contains("dpt=\"0\"", Encoding.UTF8.GetString(station.Save()));
         }
 
+        [Theory]
+        [InlineData(typeof(plugin_energygraph.CConfigEnergyGraph), "1-4")]
+        [InlineData(typeof(plugin_energytendency.CConfigEnergyTendency), "1-5")]
+        public void EnergyPlugin_OpensAnEmptyDataFileAsNoModules(Type plugin, string parent)
+        {
+            CPluginSession s = new CPluginSession(Project(), plugin.Assembly.Location, null, parent, 7);
+            Directory.CreateDirectory(Path.GetDirectoryName(s.DataFile));
+            File.WriteAllBytes(s.DataFile, new byte[0]);
+            s.Open("de", null, Path.Combine(Root, "images"), parent);
+            Assert.EndsWith("<project />", Encoding.UTF8.GetString(s.Save()));
+        }
+
         [Fact]
         public void WeatherStation_ShowsTheFieldsOfItsValueCount()
         {

@@ -223,9 +223,9 @@ namespace plugin_energygraph
       {
 
         XmlReader _reader = System.Xml.XmlReader.Create(new MemoryStream(_data));
-        _reader.MoveToContent();
         try
         {
+          _reader.MoveToContent();
           if(!(_reader.IsEmptyElement))
           {
             string _str = null;

@@ -167,9 +167,9 @@ namespace plugin_energytendency
             {
                 MemoryStream _buffer = new MemoryStream(_data);
                 XmlReader _reader = XmlReader.Create(_buffer);
-                _reader.MoveToContent();
                 try
                 {
+                    _reader.MoveToContent();
                     if (!_reader.IsEmptyElement)
                     {
                         while (_reader.Read())
