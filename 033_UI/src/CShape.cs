@@ -226,6 +226,7 @@ namespace dalnetix
                         case (SHAPE_TYPE.BORDER):
                         {
                             myBorder = new Border();
+                            myShape = new Rectangle();   // the border is drawn as a rectangle with its stroke and fill
                             break;
                         }
                         default:
