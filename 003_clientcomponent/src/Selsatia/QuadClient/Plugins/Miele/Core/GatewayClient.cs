@@ -16,8 +16,8 @@ namespace Selsatia.QuadClient.Plugins.Miele.Core
 
       #region Request field(s)
 
-      private NetworkCredential credential = new NetworkCredential();
-      private int timeout = 60000;
+      private NetworkCredential credential;
+      private int timeout;
 
       #endregion
 
